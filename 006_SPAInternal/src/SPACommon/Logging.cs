@@ -1,0 +1,11 @@
+namespace SPAInternal
+{
+	public enum LogType
+	{
+		Verbose,
+		Info,
+		Warning,
+		Error,
+		Off
+	}
+}

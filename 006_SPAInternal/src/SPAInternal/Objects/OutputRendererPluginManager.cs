@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using PluginManager;
+using SPACommon;
+
+namespace SPAInternal.Objects
+{
+    public sealed class OutputRendererPluginManager
+    {
+        private static OutputRendererPluginManager instance = null;
+        private static readonly object lockObject = new object();
+
+        private List<IOutputRenderer> outputRendererList;
+
+        public static OutputRendererPluginManager Instance
+        {
+            get
+            {
+                lock (lockObject)
+                {
+                    if (instance == null)
+                    {
+                        instance = new OutputRendererPluginManager();
+                    }
+                    return instance;   
+                }
+            }
+        }
+
+        public List<IOutputRenderer> GetOutputRendererList()
+        {
+            if (outputRendererList == null)
+            {
+                outputRendererList = new List<IOutputRenderer>();
+                PluginLoader loader = new PluginLoader();
+                outputRendererList = loader.GetPluginList<IOutputRenderer>(typeof(IOutputRenderer));
+            }
+            return outputRendererList;
+        }
+
+        public IOutputRenderer GetOutputRenderer(string id)
+        {
+            if (outputRendererList == null) { GetOutputRendererList(); }
+
+            var dict = outputRendererList.ToDictionary(p => p.Id, p => p);
+            if (dict.ContainsKey(id))
+            {
+                return dict[id];
+            }
+            return null;
+        }
+    }
+}

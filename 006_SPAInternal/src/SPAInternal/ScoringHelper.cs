@@ -1,0 +1,118 @@
+using SPACommon;
+using SPACommon.Objects;
+
+namespace SPAInternal
+{
+    public class ScoringHelper
+    {
+        public static System.Drawing.Color GetScoreColor(Criteria crit, Score score)
+        {
+            System.Drawing.Color color = System.Drawing.Color.Green;
+
+            double scoreValue;
+
+            switch (crit.ScoreType)
+            {
+                case ScoreType.MatchedTasks:
+                    scoreValue = score.Matched;
+                    break;
+                case ScoreType.Raw:
+                    scoreValue = score.Raw;
+                    break;
+                default:
+                    scoreValue = score.Percent;
+                    break;
+            }
+
+            if (!score.PrerequisitesSatisfied)
+            {
+                return System.Drawing.Color.Gray;
+            }
+
+            if (crit.Grading == GradingType.RANGE)
+            {
+                color = System.Drawing.Color.Red;
+                double midpoint = crit.LeftValue;
+                double leftThreshold = crit.MiddleValue;
+                double rightThreshold = crit.EndValue;
+                double halfLeft = midpoint - leftThreshold;
+                double halfRight = midpoint + leftThreshold;
+
+                double minusLeftThreshold = halfLeft - rightThreshold;
+                double plusRightThreshold = halfRight + rightThreshold;
+                // > plus right (yellow), == midpoint +-.01 (green)
+                // < left threshold (yellow)
+                // < minusleftright (red)
+                // > plusrightright (red)
+                if (scoreValue >= halfLeft && scoreValue <= halfRight)
+                {
+                    color = System.Drawing.Color.Green;
+                }
+
+                if (scoreValue > halfRight && scoreValue <= plusRightThreshold)
+                {
+                    color = System.Drawing.Color.Yellow;
+                }
+
+                if (scoreValue < halfLeft && scoreValue >= minusLeftThreshold)
+                {
+                    color = System.Drawing.Color.Yellow;
+                }
+            }
+            else if (crit.Grading == GradingType.EXCEPTION)
+            {
+                // a value of zero is good, anything else is bad
+                if (scoreValue != 0.0)
+                {
+                    color = System.Drawing.Color.Red;
+                }
+                else
+                {
+                    color = System.Drawing.Color.Green;
+                }
+            }
+            else
+            {
+                if (scoreValue <= crit.LeftValue)
+                {
+                    color = (crit.Grading == GradingType.AscendingGoodness) ? System.Drawing.Color.Green : System.Drawing.Color.Red;
+                }
+                else if (scoreValue < crit.MiddleValue)
+                {
+                    color = System.Drawing.Color.Yellow;
+                }
+                else
+                {
+                    color = (crit.Grading == GradingType.AscendingGoodness) ? System.Drawing.Color.Red : System.Drawing.Color.Green;
+                }
+            }
+
+            if (crit.ScoreColorCount == 2 && color == System.Drawing.Color.Yellow)
+            {
+                color = (crit.Grading == GradingType.AscendingGoodness) ? System.Drawing.Color.Green : System.Drawing.Color.Red;
+            }
+
+            return color;
+        }
+
+        public static double GetScoringValue(Criteria crit, Score score)
+        {
+            double scoreValue = 0.0;
+
+            switch (crit.ScoreType)
+            {
+                case ScoreType.MatchedTasks:
+                    scoreValue = score.Matched;
+                    break;
+                case ScoreType.Raw:
+                    scoreValue = score.Raw;
+                    break;
+                default:
+                    scoreValue = score.Percent;
+                    break;
+            }
+
+            return scoreValue;
+        }
+    }
+}

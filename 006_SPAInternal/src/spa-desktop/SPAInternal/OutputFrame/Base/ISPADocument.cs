@@ -1,0 +1,9 @@
+namespace SPAInternal
+{
+	public interface ISPADocument
+	{
+		bool CanPrint { get; }
+
+		void Print();
+	}
+}

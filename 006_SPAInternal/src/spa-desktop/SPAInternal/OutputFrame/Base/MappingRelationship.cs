@@ -1,0 +1,10 @@
+namespace SPAInternal
+{
+	public enum MappingRelationship
+	{
+		NotIdentified,
+		FlagField,
+		TextField,
+		Filter
+	}
+}

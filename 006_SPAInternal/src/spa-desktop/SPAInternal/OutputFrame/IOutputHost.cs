@@ -1,0 +1,9 @@
+namespace SPAInternal
+{
+	public interface IOutputHost
+	{
+		bool CanPrint { get; }
+
+		void Print();
+	}
+}
