@@ -105,6 +105,11 @@ namespace Microsoft.Office.Interop.MSProject
         public bool FilterEdit(string Name, bool TaskFilter, bool Create, object OverwriteExisting, object Parenthesis, object NewName,
             object FieldName, object NewFieldName, object Test, object Value, object Operation, object ShowInMenu, object ShowSummaryTasks)
         {
+            string field = Convert.ToString(FieldName);
+            if (!string.IsNullOrEmpty(field) && !Task.IsField(field))
+            {
+                throw new COMException("The field \"" + field + "\" does not exist.");
+            }
             Filter filter;
             if (Create || !filters.TryGetValue(Name, out filter))
             {
@@ -113,17 +118,12 @@ namespace Microsoft.Office.Interop.MSProject
                     throw new COMException("The filter \"" + Name + "\" already exists.");
                 }
                 filter = new Filter();
-                filters[Name] = filter;
             }
-            string field = Convert.ToString(FieldName);
             if (!string.IsNullOrEmpty(field))
             {
-                if (!Task.IsField(field))
-                {
-                    throw new COMException("The field \"" + field + "\" does not exist.");
-                }
                 filter.AddTest(field, Convert.ToString(Test), Value, Convert.ToString(Operation));
             }
+            filters[Name] = filter;
             filter.ShowSummaryTasks = Convert.ToBoolean(ShowSummaryTasks);
             return true;
         }

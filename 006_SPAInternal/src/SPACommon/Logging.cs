@@ -6,6 +6,12 @@ namespace SPAInternal
 		Info,
 		Warning,
 		Error,
-		Off
+		Off,
+		Trace = Verbose,
+		Detailed = Verbose,
+		LogDebug = Verbose,
+		FILE = Verbose,
+		LogInfo = Info,
+		ERROR = Error
 	}
 }

@@ -5,6 +5,10 @@ namespace SPAInternal
 		NotIdentified,
 		FlagField,
 		TextField,
-		Filter
+		Filter,
+		NoMapping = NotIdentified,
+		UseCustomFlagField = FlagField,
+		UseCustomField = TextField,
+		UseFilter = Filter
 	}
 }
