@@ -12,7 +12,7 @@ namespace SPACommon
         {
             get
             {
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Belrovel Software", "Belrovel Project Analyzer");
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Belrovel Software", "Belrovel Project Analyzer");
                 if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);

@@ -29,7 +29,7 @@ namespace SPAInternal
         /// </summary>
         public static string GetSPADocumentOutputLocation()
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Belrovel Project Analyzer");
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "Belrovel Project Analyzer");
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);

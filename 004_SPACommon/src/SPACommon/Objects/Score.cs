@@ -14,7 +14,7 @@ namespace SPACommon.Objects
 
         public string CriteriaId { get; set; }
         /// <summary>
-        /// The criteria's score (GetScore)
+        /// Matched tasks as a percentage of the tasks counted (GetMatched, GetTotal)
         /// </summary>
         public float Percent { get; set; }
         /// <summary>
@@ -22,9 +22,9 @@ namespace SPACommon.Objects
         /// </summary>
         public int Matched { get; set; }
         /// <summary>
-        /// Number of tasks counted (GetTotal)
+        /// The criteria's own score (GetScore)
         /// </summary>
-        public int Raw { get; set; }
+        public float Raw { get; set; }
         public bool PrerequisitesSatisfied { get; set; }
         public List<string> MatchedIds { get { if (matchedIds == null) matchedIds = new List<string>(); return matchedIds; } set { matchedIds = value; } }
         public List<TaskInformation> MatchedTasks { get { if (matchedTasks == null) matchedTasks = new List<TaskInformation>(); return matchedTasks; } set { matchedTasks = value; } }

@@ -283,15 +283,15 @@ namespace Renderers
             //Simple List
             if (reportId == ReportTypeIds.SimpleListId)                                
             {
-                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Simple List\\Web\\Simple-List-Report-Template-Style-1.htm");
+                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Web", "Simple-List-Report-Template-Style-1.htm");
             }
             else if (reportId == ReportTypeIds.MatrixId)
             {
-                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Matrix\\Web\\Matrix-Report-Template-Style-1.htm");
+                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Matrix", "Web", "Matrix-Report-Template-Style-1.htm");
             }
             else if (reportId == ReportTypeIds.ComparisonId)
             {
-                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Comparison\\Web\\Comparison-Report-Template-Style-1.htm");
+                retValue = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Comparison", "Web", "Comparison-Report-Template-Style-1.htm");
             }
             return retValue;
         }
@@ -299,8 +299,8 @@ namespace Renderers
         private List<string> GetAdditionalFiles(string reportId)
         {
             var list = new List<string>();
-            list.Add(Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Simple List\\Web\\ScorecardTemplate_Bottom-Style-1.png"));
-            list.Add(Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Simple List\\Web\\ScorecardTemplate_Top-Style-1.png"));
+            list.Add(Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Web", "ScorecardTemplate_Bottom-Style-1.png"));
+            list.Add(Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Web", "ScorecardTemplate_Top-Style-1.png"));
             return list;
         }
 

@@ -27,7 +27,7 @@ namespace Renderers
                 }
             }
 
-            int beginIndex = templateDocument.LastIndexOf("\\");
+            int beginIndex = templateDocument.LastIndexOf(Path.DirectorySeparatorChar);
             string outputFile = templateDocument.Substring(beginIndex + 1, templateDocument.LastIndexOf(".") - beginIndex - 1);
             outputFile += "-" + reportName + "-" + DateTime.Now.ToString("u");
             outputFile = outputFile.Replace(":", "-");

@@ -1233,15 +1233,15 @@ namespace Renderers
             //set the new locatio if we got one
             if (reportId == ReportTypeIds.SimpleListId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Simple List\\Word\\Simple-List-Report-Template-Style-1.dot");
+                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Word", "Simple-List-Report-Template-Style-1.dot");
             }
             else if (reportId == ReportTypeIds.MatrixId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Matrix\\Word\\Matrix-Report-Template-Style-1.dot");
+                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Matrix", "Word", "Matrix-Report-Template-Style-1.dot");
             }
             else if (reportId == ReportTypeIds.ComparisonId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates\\Comparison\\Word\\Comparison-Report-Template-Style-1.dot");
+                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Comparison", "Word", "Comparison-Report-Template-Style-1.dot");
             }
 
             //return

@@ -869,15 +869,15 @@ namespace Renderers
             string path = "";
             if (reportId == ReportTypeIds.SimpleListId)
             {
-                path = Path.Combine(Win32Helper.GetSPALocation(), @"Templates\Simple List\PowerPoint\Simple-List-Report-Template-Style-1.ppt");
+                path = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "PowerPoint", "Simple-List-Report-Template-Style-1.ppt");
             }
             else if (reportId == ReportTypeIds.MatrixId)
             {
-                path = Path.Combine(Win32Helper.GetSPALocation(), @"Templates\Matrix\PowerPoint\Matrix-Report-Template-Style-1.ppt");
+                path = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Matrix", "PowerPoint", "Matrix-Report-Template-Style-1.ppt");
             }
             else if (reportId == ReportTypeIds.ComparisonId)
             {
-                path = Path.Combine(Win32Helper.GetSPALocation(), @"Templates\Comparison\PowerPoint\Comparison-Report-Template-Style-1.ppt");
+                path = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Comparison", "PowerPoint", "Comparison-Report-Template-Style-1.ppt");
             }
             return path;
         }

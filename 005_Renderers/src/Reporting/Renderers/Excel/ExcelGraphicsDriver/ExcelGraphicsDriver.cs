@@ -855,17 +855,17 @@ namespace Renderers
             if (reportId == ReportTypeIds.SimpleListId)
             {
                 // Simple List
-                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates\\Simple List\\Excel\\Excel-Simple-Report-Template.xls");
+                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates", "Simple List", "Excel", "Excel-Simple-Report-Template.xls");
             }
             else if (reportId == ReportTypeIds.MatrixId)
             {
                 // Matrix
-                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates\\Matrix\\Excel\\Excel-Matrix-Report-Template.xls");
+                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates", "Matrix", "Excel", "Excel-Matrix-Report-Template.xls");
             }
             else if (reportId == ReportTypeIds.ComparisonId)
             {
                 // Comparison
-                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates\\Comparison\\Excel\\Excel-Comparison-Report-Template.xls");
+                defaultDoc = Path.Combine(SPAInternal.Win32Helper.GetSPALocation(), "Templates", "Comparison", "Excel", "Excel-Comparison-Report-Template.xls");
             }
             return defaultDoc;
         }
