@@ -124,9 +124,17 @@ namespace Analyze
 
             Dictionary<string, string> settings = renderer.GetDefaultSettings(report.Id);
             settings["OutputDirectory"] = outputDirectory;
-            if (!renderer.Initialize(settings) || !renderer.RenderOutput(reportOutput, new FinalReportOutputInformation()))
+            try
             {
-                return Fail(renderer.RendererName + ": " + renderer.LastError);
+                if (!renderer.Initialize(settings) || !renderer.RenderOutput(reportOutput, new FinalReportOutputInformation()))
+                {
+                    return Fail(renderer.RendererName + ": " + renderer.LastError);
+                }
+            }
+            catch (TypeLoadException ex)
+            {
+                // a renderer built on WPF cannot run where WPF is not installed
+                return Fail(renderer.RendererName + " cannot run here: " + ex.Message);
             }
             return ListOutputs(renderer.FinalOutputs);
         }

@@ -60,7 +60,7 @@ namespace SPA.Tests
             Assert.Equal(1, Run(out output, "Simple List", "Excel", outputDirectory, Path.Combine(outputDirectory, "missing.xml")));
             Assert.Contains("missing.xml", output);
             Assert.Equal(1, Run(out output, "Simple List", "HTML/Web", outputDirectory, Sample));
-            Assert.Contains("HTML/Web: ", output);
+            Assert.Contains("HTML/Web cannot run here", output);
         }
     }
 }
