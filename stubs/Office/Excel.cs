@@ -4,7 +4,7 @@
 //   a line "[name]" starts a sheet;
 //   each cell holding a value follows as a line "address<TAB>value" (e.g. "B3<TAB>{Name}"),
 //   a cell with a hyperlink as "address<TAB>value<TAB>#sub address" (e.g. "A4<TAB>2 tasks<TAB>#'Late'!A1").
-// Values are read back as text; formatting (bold, column widths) is kept in memory only.
+// Line breaks in a value are written "\r" and "\n". Values are read back as text; formatting (bold, column widths) is kept in memory only.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -162,7 +162,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 lines.Add("[" + sheet.Name + "]");
                 lines.AddRange(sheet.cells.Where(c => c.Value.value != null).OrderBy(c => c.Key)
-                    .Select(c => Address(c.Key.Item1, c.Key.Item2) + "\t" + c.Value + (c.Value.link == null ? "" : "\t#" + c.Value.link)));
+                    .Select(c => Address(c.Key.Item1, c.Key.Item2) + "\t" + c.Value.ToString().Replace("\r", "\\r").Replace("\n", "\\n") + (c.Value.link == null ? "" : "\t#" + c.Value.link)));
             }
             File.WriteAllLines(file, lines);
         }

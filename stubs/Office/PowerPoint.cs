@@ -3,7 +3,7 @@
 // it shows no windows, and its clipboard holds text only (nothing pastes images).
 // A presentation or template file is plain UTF-8 text:
 //   a line "[Slide]" starts a slide;
-//   a table row is a line "|cell|cell|...|"; consecutive rows make one table;
+//   a table row is a line "|cell|cell|...|" ("\r" and "\n" written for line breaks); consecutive rows make one table;
 //   any other non-empty line is a text shape holding that text ("\r" and "\n" written for its line breaks).
 // Positions and formatting are not kept: shapes are laid out top to bottom in file order on a 720 x 540 point
 // slide, each 720 points wide, a text shape 40 points high, a table as high as its rows.
@@ -173,7 +173,7 @@ namespace Microsoft.Office.Interop.PowerPoint
                 {
                     if (shape.table != null)
                     {
-                        lines.AddRange(shape.table.rows.Select(r => "|" + string.Join("|", r.cells.Select(c => c.Shape.TextFrame.TextRange.Text)) + "|"));
+                        lines.AddRange(shape.table.rows.Select(r => "|" + string.Join("|", r.cells.Select(c => c.Shape.TextFrame.TextRange.Text.Replace("\r", "\\r").Replace("\n", "\\n"))) + "|"));
                     }
                     else
                     {

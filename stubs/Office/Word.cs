@@ -4,7 +4,7 @@
 //   a paragraph is a line of text; in it a field is written "{code}", e.g. "{ MERGEFIELD Name }",
 //   and a hyperlink to a bookmark "[text](#bookmark)";
 //   a table row is a line "|cell|cell|...|", a cell holding text, fields and hyperlinks as a paragraph does;
-//   consecutive rows make one table;
+//   consecutive rows make one table; line breaks within a paragraph or cell are written "\r" and "\n";
 //   a page break is a line holding only a form feed;
 //   a bookmark is a line "#name" just before the paragraph or table it marks.
 // Formatting is not written: table formats are not kept, bold text only in memory.
@@ -267,11 +267,11 @@ namespace Microsoft.Office.Interop.Word
                 Table table = block as Table;
                 if (table == null)
                 {
-                    lines.Add(string.Concat(((Content)block).items));
+                    lines.Add(string.Concat(((Content)block).items).Replace("\r", "\\r").Replace("\n", "\\n"));
                 }
                 else
                 {
-                    lines.AddRange(table.rows.Select(r => "|" + string.Join("|", r.cells.Select(c => string.Concat(c.content.items))) + "|"));
+                    lines.AddRange(table.rows.Select(r => "|" + string.Join("|", r.cells.Select(c => string.Concat(c.content.items).Replace("\r", "\\r").Replace("\n", "\\n"))) + "|"));
                 }
             }
             File.WriteAllLines(path, lines);
