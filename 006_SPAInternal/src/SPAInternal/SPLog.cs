@@ -28,11 +28,6 @@ namespace SPAInternal
         {
         }
 
-        public string FileName
-        {
-            get { return fileName; }
-        }
-
         public void WriteLogLine(LogType type, string message)
         {
             if (level == LogType.Off || type < level)

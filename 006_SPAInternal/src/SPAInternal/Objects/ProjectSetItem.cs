@@ -7,25 +7,17 @@ namespace SPAInternal.Objects
     /// A named set of project files analysed together.
     /// </summary>
     [Serializable]
-    public class ProjectSetItem : ISet
+    public class ProjectSetItem
     {
         private List<ProjectFileSet> projectFiles;
 
         public string Name { get; set; }
-        public string Description { get; set; }
-        public string Id { get; set; }
-        public bool Singleton { get; set; }
         public ProjectSetType ProjectSetType { get; set; }
 
         /// <summary>
         /// The set stands for the project open in Microsoft Project rather than for files.
         /// </summary>
         public bool CurrentProjectPlaceholder { get; set; }
-
-        public SetItemType SetType
-        {
-            get { return SetItemType.ProjectSet; }
-        }
 
         public List<ProjectFileSet> ProjectFiles
         {
