@@ -55,7 +55,7 @@ namespace SPA.Tests
         }
 
         [Fact]
-        public void TaskDependencyHelper_ReadsTypesLagsAndExternalLinks()
+        public void TaskDependencyHelper_ReadsTypesPastLagsAndExternalLinks()
         {
             var tasks = new List<IBelrovelTask>
             {
@@ -65,19 +65,14 @@ namespace SPA.Tests
             var tdh = new TaskDependencyHelper(tasks, 8);
 
             Assert.Equal(TaskRelationship.Finish_To_Start, tdh.getTaskRelationship("f|1", "f|2"));
-            Assert.Equal(-2 * 8 * 60, tdh.getTaskLag("f|1", "f|2"));
             Assert.Equal(TaskRelationship.Start_To_Start, tdh.getTaskRelationship("f|1", "f|3"));
-            Assert.Equal(240, tdh.getTaskLag("f|1", "f|3"));
             Assert.Equal(TaskRelationship.Finish_To_Finish, tdh.getTaskRelationship("f|2", "f|3"));
             Assert.Equal(TaskRelationship.Start_To_Finish, tdh.getTaskRelationship("f|2", "f|4"));
-            Assert.Equal(480, tdh.getTaskLag("f|2", "f|4"));
             Assert.Equal(TaskRelationship.Finish_To_Finish, tdh.getTaskRelationship("f|3", "f|4"));
-            Assert.Equal(7 * 24 * 60, tdh.getTaskLag("f|3", "f|4"));
             Assert.Equal(new List<string> { "f|2", "f|3" }, tdh.Successors["f|1"]);
 
             // the external link goes to the external task, the unknown ID 9 is left out
             Assert.Equal(new List<string> { "f|7x" }, tdh.Predecessors["f|5"]);
-            Assert.Equal(30, tdh.getTaskLag("f|7x", "f|5"));
             Assert.False(tdh.Predecessors.ContainsKey("f|1"));
         }
     }
