@@ -273,10 +273,9 @@ namespace SPA.Tools
 
         private void backgroundWorkerCriticalPathCalculation_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            int status = Convert.ToInt32(e.Result);
-
             if (!e.Cancelled && !this.backgroundWorkerCriticalPathCalculation.CancellationPending)
             {
+                int status = Convert.ToInt32(e.Result);
                 this.animatedProgressBar1.Value = 100;
                 long num = (long)this.cp.TotalPaths;
                 if (status == -1)
