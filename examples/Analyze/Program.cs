@@ -7,6 +7,7 @@ using SPACommon;
 using SPACommon.Objects;
 using SPAInternal;
 using SPAInternal.Objects;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace Analyze
 {
@@ -119,6 +120,19 @@ namespace Analyze
             }
             if (report.BuiltInRenderer)
             {
+                // the report shows its documents in Word, one per file, opened last; save each there, as the user does
+                if (!report.DisplayReport())
+                {
+                    return Fail(report.LastError);
+                }
+                Word.Documents documents = OfficeUtils.GetWordInstance().Documents;
+                int index = documents.Count - report.FinalOutputs.Count;
+                object m = Type.Missing;
+                foreach (OutputDefinition output in report.FinalOutputs)
+                {
+                    object fileName = output.OutputFileName = Path.Combine(outputDirectory, report.ReportName + " - " + output.DisplayName + ".doc");
+                    documents[++index].SaveAs(ref fileName, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m);
+                }
                 return ListOutputs(report.FinalOutputs);
             }
 

@@ -49,6 +49,19 @@ namespace SPA.Tests
         }
 
         [Fact]
+        public void Analyze_SavesTheHardConstraintsReportOfEachFile()
+        {
+            string outputDirectory = Path.Combine(Path.GetTempPath(), "spa-analyze-" + Guid.NewGuid());
+
+            Assert.Equal(0, Run(out string output, "Hard Constraints Report", "Microsoft Word", outputDirectory, Sample));
+
+            string file = Path.Combine(outputDirectory, "Hard Constraints Report - sample.doc");
+            Assert.Contains("Output file: " + file, output);
+            Assert.Contains("|Release|7|7|", File.ReadAllText(file));
+            Directory.Delete(outputDirectory, true);
+        }
+
+        [Fact]
         public void Analyze_FailsWithTheProgramsOwnErrors()
         {
             string outputDirectory = Path.GetTempPath();
