@@ -178,13 +178,23 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Sheets : ItemList<Worksheet>
+    /// <summary>
+    /// As Excel's, enumerates its sheets untyped.
+    /// </summary>
+    public class Sheets : IEnumerable
     {
         private Workbook book;
+        private List<Worksheet> items;
 
-        internal Sheets(Workbook book) : base(book.sheets)
+        internal Sheets(Workbook book)
         {
             this.book = book;
+            items = book.sheets;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return items.ToList().GetEnumerator();
         }
 
         /// <summary>

@@ -114,7 +114,7 @@ namespace SPAInternal
         {
             string clean = new string(name.Where(c => ":\\/?*[]".IndexOf(c) < 0).ToArray());
             string unique = clean.Length > 31 ? clean.Substring(0, 31) : clean;
-            for (int n = 2; workbook.Worksheets.Any(s => String.Equals(s.Name, unique, StringComparison.OrdinalIgnoreCase)); n++)
+            for (int n = 2; workbook.Worksheets.Cast<Excel.Worksheet>().Any(s => String.Equals(s.Name, unique, StringComparison.OrdinalIgnoreCase)); n++)
             {
                 string suffix = " (" + n + ")";
                 unique = (clean.Length > 31 - suffix.Length ? clean.Substring(0, 31 - suffix.Length) : clean) + suffix;
