@@ -81,15 +81,36 @@ namespace SPA.Tests
             Assert.Null(tasks);
         }
 
+        // a task provider of another scheduling tool
+        private class OtherTaskProvider : ITaskProvider
+        {
+            public string Id { get { return "other"; } }
+            public string LastError { get { return ""; } }
+            public bool RunFilter(string filterName) { return false; }
+            public bool RunCustomFilter(List<string> arguments) { return false; }
+            public bool PerformFilterOnTasks(List<string> uniqueIds) { return false; }
+        }
+
         [Fact]
         public void TaskProvider_FiltersTheOpenProject()
         {
-            ITaskProvider provider = TaskProviderPluginManager.Instance.GetTaskProviderList().Single(p => p.Id == "E42E8CE9-86BB-4e9a-9241-A5DA8D04CCD7");
+            List<ITaskProvider> providers = TaskProviderPluginManager.Instance.GetTaskProviderList();
+            ITaskProvider provider = providers.Single(p => p.Id == "E42E8CE9-86BB-4e9a-9241-A5DA8D04CCD7");
             var app = new pculib.PCUtil().LaunchProject();
             string file = Data("sample.xml");
             Assert.Equal("", pculib.ProjectUtils.TryOpenFile(app, file, false));
 
-            Assert.True(provider.RunCustomFilter(new List<string> { "Text1", "equals", "LOE" }), provider.LastError);
+            // the prefilter runs through Project's provider, found after another one
+            providers.Insert(0, new OtherTaskProvider());
+            try
+            {
+                TaskAbstracter abstracter = new TaskAbstracter();
+                Assert.True(abstracter.RunPrefilter(true, new List<string> { "Text1", "equals", "LOE" }, ProjectSetType.MicrosoftProject), string.Join("\n", abstracter.ErrorList));
+            }
+            finally
+            {
+                providers.RemoveAt(0);
+            }
             app.SelectAll();
             Assert.Equal(new[] { "Documentation" }, app.ActiveSelection.Tasks.Cast<Microsoft.Office.Interop.MSProject.Task>().Select(t => t.Name));
 

@@ -87,7 +87,6 @@ namespace SPAInternal
                     }
                     break;
                 }
-                break;
             }
 
             return result;
