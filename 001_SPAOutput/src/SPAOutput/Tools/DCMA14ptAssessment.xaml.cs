@@ -269,8 +269,13 @@ namespace SPA.Tools
             {
                 this.Cursor = Cursors.Wait;
 
-                // check if operation was cancelled
-                if (e.Cancelled == false)
+                // check if the analysis failed or was cancelled
+                if (e.Error != null)
+                {
+                    MessageBox.Show("Unable to complete the 14 Point Assessment: " + e.Error.Message);
+                    WebBrowserResults.Navigate((Uri)null);
+                }
+                else if (e.Cancelled == false)
                 {
                     bool haveData = Convert.ToBoolean(e.Result);
                     DisplayResults(haveData);
