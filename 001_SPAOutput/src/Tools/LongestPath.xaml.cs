@@ -231,6 +231,11 @@ namespace SPA.Tools
             this.backgroundWorkerCriticalPathCalculation.ProgressChanged += new ProgressChangedEventHandler(this.backgroundWorkerCriticalPathCalculation_ProgressChanged);
             Globals.Log.WriteLogLine(LogType.Trace, "Initializing Worker threads");
 
+			if ((fromProjectToolbar == true) && (haveActiveTask == true))
+			{
+				this.radioButtonListStep2.SelectedIndex = 2;
+			}
+
             settings.LongestPathUseBaseline = checkBoxStep3_1.IsChecked.HasValue && checkBoxStep3_1.IsChecked.Value == true;
 			settings.LongestPathShowOnePath = checkBoxStep3_2.IsChecked.HasValue && checkBoxStep3_2.IsChecked.Value == true;
 			settings.LongestPathStartDate = (this.dateTimePickerStep1.Value == null) ? DateTime.Now : this.dateTimePickerStep1.Value.Value;
@@ -238,11 +243,6 @@ namespace SPA.Tools
             settings.LongestPathUseProjectStart = (this.radioButtonListStep1.SelectedIndex == 0) ? true : false;
             settings.LongestPathUseProjectEnd = (this.radioButtonListStep2.SelectedIndex == 0) ? true : false;
 			settings.LongestPathUseSelectedTask = (this.radioButtonListStep2.SelectedIndex == 2) ? true : false;
-			
-			if ((fromProjectToolbar == true) && (haveActiveTask == true))
-			{
-				this.radioButtonListStep2.SelectedIndex = 2;
-			}
 
 			this.animatedProgressBar1.Value = 5;
             this.textBoxProgress.AppendText(String.Format("{0}\r\n", DateTime.Now));
@@ -369,14 +369,11 @@ namespace SPA.Tools
             {
 				endd = DateTime.MaxValue;
 
-				if (app2.ActiveSelection.Tasks.Count > 0)
+				// the task shown to the user, not the selection: a previous run has selected all tasks
+				if (haveActiveTask)
 				{
-					foreach (MSP.Task task in app2.ActiveSelection.Tasks)
-					{
-						endTask = task;
-						endd = (DateTime)endTask.Finish;
-						break;
-					}
+					endTask = activeTask;
+					endd = (DateTime)endTask.Finish;
 				}
 			}
 
