@@ -1,5 +1,5 @@
 // Stands in for Microsoft PowerPoint 2007's automation library (Microsoft.Office.Interop.PowerPoint): in-memory
-// presentations with only the members the project calls; its version is "12.0". There is one running instance;
+// presentations with only the members the project calls; its version is "12.0" unless set. There is one running instance;
 // it shows no windows, and its clipboard holds text only (nothing pastes images).
 // A presentation or template file is plain UTF-8 text:
 //   a line "[Slide]" starts a slide;
@@ -66,10 +66,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             get { return presentations; }
         }
 
-        public string Version
-        {
-            get { return "12.0"; }
-        }
+        public string Version { get; set; } = "12.0";
 
         /// <summary>
         /// Closes every presentation.

@@ -200,6 +200,27 @@ namespace SPA.Tests
         }
 
         [Fact]
+        public void PowerPointRendersOn2007OrLater()
+        {
+            var powerPoint = (Microsoft.Office.Interop.PowerPoint.ApplicationClass)OfficeUtils.GetPowerPointInstance();
+            try
+            {
+                powerPoint.Version = "16.0";
+                IOutputRenderer later = Render("PowerPoint", MakeOutput(ReportTypeIds.SimpleListId), out bool laterRendered);
+                powerPoint.Version = "11.0";
+                IOutputRenderer earlier = Render("PowerPoint", MakeOutput(ReportTypeIds.SimpleListId), out bool earlierRendered);
+
+                Assert.True(laterRendered, later.LastError);
+                Assert.False(earlierRendered);
+                Assert.StartsWith("SPA requires Microsoft PowerPoint 2007 or later", earlier.LastError);
+            }
+            finally
+            {
+                powerPoint.Version = "12.0";
+            }
+        }
+
+        [Fact]
         public void FieldTextsFollowTheScoreType()
         {
             ReportOutputItem item = MakeOutput(ReportTypeIds.SimpleListId).OutputItems[0];

@@ -174,7 +174,7 @@ namespace Renderers
             }
 
             string version = OfficeUtils.GetPowerPointVersion();
-            if (!version.Contains("12"))
+            if (Convert.ToDouble(version, System.Globalization.CultureInfo.InvariantCulture) < 12)
             {
                 lastError = "SPA requires Microsoft PowerPoint 2007 or later to produce native PowerPoint output.";
                 return false;
