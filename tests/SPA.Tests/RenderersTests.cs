@@ -75,7 +75,7 @@ namespace SPA.Tests
         }
 
         // as the host calls a renderer: default settings for the report with an output directory, Initialize, RenderOutput
-        private IOutputRenderer Render(string driverName, ReportOutput output, out bool rendered, string templateFile = null)
+        private IOutputRenderer Render(string driverName, ReportOutput output, out bool rendered, string templateFile = null, string sheetName = null)
         {
             IOutputRenderer driver = CreateDriver(driverName);
             Dictionary<string, string> settings = driver.GetDefaultSettings(output.ReportTypeId);
@@ -83,6 +83,10 @@ namespace SPA.Tests
             if (templateFile != null)
             {
                 settings["TemplateFile"] = templateFile;
+            }
+            if (sheetName != null)
+            {
+                settings["SheetName"] = sheetName;
             }
             driver.Initialize(settings);
             rendered = driver.RenderOutput(output, new FinalReportOutputInformation());
@@ -197,6 +201,19 @@ namespace SPA.Tests
             Assert.Equal("No report items to generate", empty.LastError);
             Assert.False(missingRendered);
             Assert.StartsWith("Unable to locate template file", missing.LastError);
+        }
+
+        [Fact]
+        public void ExcelWritesTheReportOnTheConfiguredSheet()
+        {
+            string template = Path.Combine(outputDirectory, "Scores.xls");
+            File.WriteAllText(template, File.ReadAllText(new ExcelGraphicsDriver().GetDefaultSettings(ReportTypeIds.SimpleListId)["TemplateFile"]).Replace("[Sheet1]", "[Scores]"));
+            IOutputRenderer driver = Render("Excel", MakeOutput(ReportTypeIds.SimpleListId), out bool rendered, template, "Scores");
+
+            Assert.True(rendered, driver.LastError);
+            string[] lines = File.ReadAllLines(OutputFile(driver, Alpha));
+            Assert.Contains("B2\tSet A", lines.SkipWhile(l => l != "[Scores]").TakeWhile(l => l != "[Sheet1]"));
+            Assert.DoesNotContain("[Sheet1]", lines);
         }
 
         [Fact]

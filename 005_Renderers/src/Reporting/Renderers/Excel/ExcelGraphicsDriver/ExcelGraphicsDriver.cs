@@ -151,7 +151,10 @@ namespace Renderers
             settings.TryGetValue("OutputDirectory", out outputDirectory);
             settings.TryGetValue("SheetName", out sheetName);
             settings.TryGetValue("CreateTaskSheets", out createTaskSheets);
-            sheetName = "Sheet1";
+            if (String.IsNullOrEmpty(sheetName))
+            {
+                sheetName = "Sheet1";
+            }
 
             if (!String.IsNullOrEmpty(createTaskSheets))
             {
@@ -349,7 +352,7 @@ namespace Renderers
             // Force Excel to be in the foreground after the report is done
             if (!fError)
             {
-                SPAInternal.OfficeUtils.ForceExcelToForeground(app);
+                SPAInternal.OfficeUtils.ForceExcelToForeground(SPAInternal.OfficeUtils.GetExcelInstance());
             }
             return !fError;
 
