@@ -64,6 +64,10 @@ namespace Renderers
                     foreach (ExtractedTaskInformation key in reportOutput.ProjectKeys)
                     {
                         outputDefinitions.AddRange(RunReport(key));
+                        if (string.IsNullOrEmpty(LastError) == false)
+                        {
+                            break;
+                        }
                     }
                 }
                 else
@@ -88,6 +92,7 @@ namespace Renderers
         {
             List<OutputDefinition> outputDefinitions = new List<OutputDefinition>();
             this.key = key;
+            this.outputFile = "";
             this.htmlLoadDone = new ManualResetEvent(false);
             this.htmlParseDone = new ManualResetEvent(false);
             this.browser = new WebBrowser();
@@ -192,21 +197,28 @@ namespace Renderers
                 var reportType = ReportTypeIds.ReportType[reportOutput.ReportTypeId];
                 this.sheetInformation.Clear();
                 this.sheetNames.Clear();
+                bool generated = true;
 
                 switch (reportType)
                 {
                     case InternalReportType.Simple:
-                        this.GenerateSimpleReport(doc);
+                        generated = this.GenerateSimpleReport(doc);
                         this.GenerateTaskSheets(doc);
                         break;
                     case InternalReportType.Matrix:
-                        this.GenerateMatrixReport(doc);
+                        generated = this.GenerateMatrixReport(doc);
                         this.GenerateTaskSheets(doc);
                         break;
                     case InternalReportType.Comparison:
-                        this.GenerateComparisonReport(doc);
+                        generated = this.GenerateComparisonReport(doc);
                         this.GenerateTaskSheets(doc);
                         break;
+                }
+
+                // the report's LastError tells why
+                if (generated == false)
+                {
+                    return;
                 }
 
                 string cleanDocument = CleanHTML(doc.documentElement.innerHTML);
@@ -277,7 +289,7 @@ namespace Renderers
 
         private void GenerateTaskTable(HTMLDocument doc, string tableAnchorName, List<TaskInformation> tasks)
         {
-            var anchor = (IHTMLElement)doc.createElement("<a name=\"#" + tableAnchorName + "\">");
+            var anchor = (IHTMLElement)doc.createElement("<a name=\"" + tableAnchorName + "\">");
             var headlineItem = (IHTMLElement)doc.createElement("<h2>");
             headlineItem.innerText = this.sheetNames[tableAnchorName];
 
