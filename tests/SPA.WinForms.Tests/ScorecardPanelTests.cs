@@ -43,6 +43,13 @@ namespace SPA.WinForms.Tests
                 // the middle of the grade square
                 Assert.Equal(grades[i].ToArgb(), image.GetPixel(14, 16).ToArgb());
             }
+
+            // rendered again: only the new strips, the old ones released
+            ScoreStrip first = panel.ScoreStrips[0];
+            panel.RenderScorecard(GradedOutput(), key);
+            Assert.Equal(3, panel.ScoreStrips.Count);
+            Assert.DoesNotContain(first, panel.ScoreStrips);
+            Assert.True(first.IsDisposed);
         }
 
         [Fact]

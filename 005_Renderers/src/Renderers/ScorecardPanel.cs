@@ -39,8 +39,15 @@ namespace Renderers
             Key = key;
             this.SuspendLayout();
 
-            // clear any existing content
+            // clear any existing content, releasing the controls removed
+            Control[] removed = new Control[this.Controls.Count];
+            this.Controls.CopyTo(removed, 0);
             this.Controls.Clear();
+            ScoreStrips.Clear();
+            foreach (Control control in removed)
+            {
+                control.Dispose();
+            }
 
             int y=44;
             int w = this.ClientRectangle.Width;
