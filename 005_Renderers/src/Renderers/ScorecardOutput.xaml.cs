@@ -39,6 +39,10 @@ namespace Renderers
         }
 
         private const int twips = 96;
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public EventHandler<SPACommon.Objects.RendererEventArgs> FilterLinkClicked;
 
         private SPACommon.Objects.ReportOutput tempOutput;
@@ -111,7 +115,9 @@ namespace Renderers
                     document.DocumentPaginator.PageSize = new Size(96 * 8.5, 96 * 11);
                     foreach (ApBitmap picture in images)
                     {
-                        System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(picture.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        IntPtr hBitmap = picture.GetHbitmap();
+                        System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        DeleteObject(hBitmap);
                         PageContent pageContent = new PageContent();
                         FixedPage firstPage = CreateFixedPage(11, 8.5);
                         Image image = new Image();
@@ -147,7 +153,9 @@ namespace Renderers
             finalBitmap = ProduceFinalBitmap();
             if (finalBitmap != null)
             {
-                System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(finalBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hBitmap = finalBitmap.GetHbitmap();
+                System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
                 Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
                 dialog.AddExtension = true;
                 dialog.Filter = "Jpeg Files (*.jpg; *.jpeg)|*.jpg;*.jpeg" +
@@ -463,8 +471,10 @@ namespace Renderers
                 {
                     ApBitmap score = strip.RenderAsBitmap(700, 0, 0);
 
-                    BitmapSource bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(score.GetHbitmap(),
+                    IntPtr hBitmap = score.GetHbitmap();
+                    BitmapSource bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                         IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    DeleteObject(hBitmap);
 
                     System.Windows.Clipboard.SetImage(bmpSrc);
                     if (sliceHeight >= 19)
@@ -493,6 +503,7 @@ namespace Renderers
                         }
                         sliceHeight++;
                     }
+                    score.Dispose();
                 }
             }
             catch (Exception ex)
