@@ -14,7 +14,7 @@ using Xunit;
 
 namespace SPA.Tests
 {
-    // J14 Longest Path and J15 14 point assessment cores, run on a BackgroundWorkerEx as the tools' windows run them
+    // The Longest Path and 14 point assessment cores, run on a BackgroundWorkerEx as the tools' windows run them
     [Collection("Microsoft Project")]
     public class ToolsTests
     {
