@@ -69,7 +69,7 @@ namespace SPACriteria
             bool retVal = true;
 
             CriteriaUtils cu = new CriteriaUtils();
-            (this as ISPACriteria).Reset();
+            Reset();
 
             foreach (IBelrovelTask task in tasks)
             {

@@ -81,7 +81,7 @@ namespace SPACriteria
             TaskDependencyHelper tdh = new TaskDependencyHelper(tasks, projectInformation.DayDuration);
 
             bool retVal = true;
-            (this as ISPACriteria).Reset();
+            Reset();
             CriteriaUtils cu = new CriteriaUtils();
 
             // Build a dictionary of tasks
