@@ -90,8 +90,8 @@ namespace SPACriteria
             {
                 if (task != null)
                 {
-                    if (!taskDict.ContainsKey(task.UniqueID.ToString()))
-                        taskDict.Add(task.UniqueID.ToString(), task);
+                    if (!taskDict.ContainsKey(task.UniqueID))
+                        taskDict.Add(task.UniqueID, task);
                 }                
             }
             foreach (IBelrovelTask task in tasks)
@@ -260,7 +260,7 @@ namespace SPACriteria
                 }
 
                 //Targets are the IBelrovelTask ID only
-                if (IDRef == task.UniqueID.ToString())
+                if (IDRef == task.UniqueID)
                 {
                     //we have found the link we're looking for, return
                     retVal = relationship;
