@@ -7,7 +7,6 @@ using SPACommon.Objects;
 using SPAInternal;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Word;
-using Application = Microsoft.Office.Interop.Word.Application;
 using System.IO;
 using System.Windows;
 
