@@ -112,9 +112,6 @@ namespace Reports
         public bool Generate(List<IBelrovelTask> tasks, DateTime statusDate, string fileName)
         {
                 //Generate a Word report
-            object missing = System.Type.Missing;
-            object trueindex = true;
-            object falseindex = false;
 
             Dictionary<string, IBelrovelTask> mfoTasks = new Dictionary<string, IBelrovelTask>();
             Dictionary<string, IBelrovelTask> mstTasks = new Dictionary<string, IBelrovelTask>();
@@ -140,8 +137,8 @@ namespace Reports
                 string templateFile = Path.Combine(SPAInternal.Win32Helper.GetSPATemplateLocation(), "Hard Constraints Report.dot");
                 object template = templateFile;
                 //Create doc
-                Document doc = app.Documents.Open(ref template, ref missing, ref trueindex,
-                        ref falseindex, ref missing, ref missing, ref missing, ref missing,
+                Document doc = app.Documents.Open(ref template, ref missing, ref otrue,
+                        ref ofalse, ref missing, ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing, ref missing);
 
