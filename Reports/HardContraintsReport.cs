@@ -165,8 +165,8 @@ namespace Reports
                 object objWhat = Microsoft.Office.Interop.Word.WdGoToItem.wdGoToPage;
 
                 doc.GoTo(ref objWhat, ref objDirection, ref missing, ref missing);
-                object what = Microsoft.Office.Interop.Word.WdUnits.wdStory;
-                doc.ActiveWindow.Selection.EndKey(ref what, ref missing);
+                object unit = Microsoft.Office.Interop.Word.WdUnits.wdStory;
+                doc.ActiveWindow.Selection.EndKey(ref unit, ref missing);
                 doc.ActiveWindow.Selection.TypeText("Project Filename: " + fileName);
                 doc.ActiveWindow.Selection.TypeParagraph();
 
@@ -203,21 +203,21 @@ namespace Reports
             table.Rows[row].Cells[1].Range.Text = itemName;
             if(items.Count > 0)
             {
-                object what = Microsoft.Office.Interop.Word.WdUnits.wdStory;
-                doc.ActiveWindow.Selection.EndKey(ref what, ref missing);
-                object objWhat = Microsoft.Office.Interop.Word.WdBreakType.wdPageBreak;
-                doc.ActiveWindow.Selection.Range.InsertBreak(ref objWhat);
+                object unit = Microsoft.Office.Interop.Word.WdUnits.wdStory;
+                doc.ActiveWindow.Selection.EndKey(ref unit, ref missing);
+                object breakType = Microsoft.Office.Interop.Word.WdBreakType.wdPageBreak;
+                doc.ActiveWindow.Selection.Range.InsertBreak(ref breakType);
 
-                doc.ActiveWindow.Selection.EndKey(ref what, ref missing);
+                doc.ActiveWindow.Selection.EndKey(ref unit, ref missing);
 
                 doc.ActiveWindow.Selection.TypeText(itemName);
 
                 Table detailTable = this.reportUtils.CreateWordTable(doc, 4, items.Count + 1, WdTableFormat.wdTableFormatWeb1);
 
                 object bookmark = "table" + this.tableId.ToString();
-                object apoint = detailTable.Range;
+                object range = detailTable.Range;
         
-                doc.Bookmarks.Add(bookmark.ToString(), ref apoint);
+                doc.Bookmarks.Add(bookmark.ToString(), ref range);
 
                 detailTable.Rows[1].Cells[1].Range.Text = "Task";
                 detailTable.Rows[1].Cells[2].Range.Text = "ID";
