@@ -134,15 +134,15 @@ namespace SPAInternal
             return breakout;
         }
 
-        private bool RunProjectGlobalPrefilter(ProjectFileSet projectSet)
+        private bool RunProjectGlobalPrefilter(ProjectFileSet projectFile)
         {
             string error = "";
 
-            if (projectSet.UsingPrefilter)
+            if (projectFile.UsingPrefilter)
             {
-                if (!projectSet.UseQuickFilter)
+                if (!projectFile.UseQuickFilter)
                 {
-                    error = ProjectUtils.TryFilterApply(app, projectSet.CustomFilterName, false, "", "");
+                    error = ProjectUtils.TryFilterApply(app, projectFile.CustomFilterName, false, "", "");
                     if (!string.IsNullOrEmpty(error))
                     {
                         ErrorList.Add(error);
@@ -152,7 +152,7 @@ namespace SPAInternal
                 else
                 {
                     string useOperator = "=";
-                    switch (projectSet.OperatorType)
+                    switch (projectFile.OperatorType)
                     {
                         case "=":
                             {
@@ -189,7 +189,7 @@ namespace SPAInternal
                     }
 
                     error = ProjectUtils.TryFilterEdit(app, "SPA: Global Filter",
-                        true, true, true, false, "", projectSet.QuickFilterName, "", useOperator, projectSet.QuickFilterValue, "And", false, false);
+                        true, true, true, false, "", projectFile.QuickFilterName, "", useOperator, projectFile.QuickFilterValue, "And", false, false);
                     if (!string.IsNullOrEmpty(error))
                     {
                         ErrorList.Add(error);
@@ -214,17 +214,17 @@ namespace SPAInternal
             bool errorOccurred = false;
             if (!errorOccurred && app != null)
             {
-                foreach (ProjectFileSet projectSetItem in projectSet.ProjectFiles)
+                foreach (ProjectFileSet projectFile in projectSet.ProjectFiles)
                 {
                     Dictionary<string, string> filteredTasks = new Dictionary<string, string>();
 
-                    string project = projectSetItem.FileName;
+                    string project = projectFile.FileName;
 
                     if (TaskExtractionEvent != null)
-                        TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectSetItem.FileName, StatusText = "Beginning extraction", TaskExtracted = false, NewFile = true });
+                        TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, StatusText = "Beginning extraction", TaskExtracted = false, NewFile = true });
 
                     List<IBelrovelTask> tasks = new List<IBelrovelTask>();
-                    ExtractedTaskInformation extractedTaskInfo = new ExtractedTaskInformation() { ProjectSet = projectSet.Name, FileName = projectSetItem.FileName, PrefilterApplied = projectSetItem.UsingPrefilter };
+                    ExtractedTaskInformation extractedTaskInfo = new ExtractedTaskInformation() { ProjectSet = projectSet.Name, FileName = projectFile.FileName, PrefilterApplied = projectFile.UsingPrefilter };
                     try
                     {
                         if (!projectSet.CurrentProjectPlaceholder)
@@ -262,9 +262,9 @@ namespace SPAInternal
                             break;
                         }
 
-                        if (projectSetItem.UsingPrefilter)
+                        if (projectFile.UsingPrefilter)
                         {
-                            if (!RunProjectGlobalPrefilter(projectSetItem))
+                            if (!RunProjectGlobalPrefilter(projectFile))
                             {
                                 errorOccurred = true;
                                 break;
@@ -312,7 +312,7 @@ namespace SPAInternal
                         }
 
                         if (TaskExtractionEvent != null)
-                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectSetItem.FileName, TaskExtracted = false, TaskCount = app.ActiveSelection.Tasks.Count });
+                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, TaskExtracted = false, TaskCount = app.ActiveSelection.Tasks.Count });
 
                         Task taskIsh = null;
                         foreach (Task t in app.ActiveSelection.Tasks)
@@ -354,7 +354,7 @@ namespace SPAInternal
                         }
 
                         if (TaskExtractionEvent != null)
-                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectSetItem.FileName, TaskExtracted = false, LastTask = true, StatusText = "Extracting task" + taskIsh.Name });
+                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, TaskExtracted = false, LastTask = true, StatusText = "Extracting task" + taskIsh.Name });
 
                         tasksByProject.Add(extractedTaskInfo, tasks);
                     }
