@@ -314,12 +314,12 @@ namespace SPAInternal
                         if (TaskExtractionEvent != null)
                             TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, TaskExtracted = false, TaskCount = app.ActiveSelection.Tasks.Count });
 
-                        Task taskIsh = null;
+                        Task lastTask = null;
                         foreach (Task t in app.ActiveSelection.Tasks)
                         {
                             if (t != null)
                             {
-                                taskIsh = t;
+                                lastTask = t;
                                 IBelrovelTask convertedTask = null;
                                 if (convertedTasks.ContainsKey(t.UniqueID.ToString()))
                                 {
@@ -354,7 +354,7 @@ namespace SPAInternal
                         }
 
                         if (TaskExtractionEvent != null)
-                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, TaskExtracted = false, LastTask = true, StatusText = "Extracting task" + taskIsh.Name });
+                            TaskExtractionEvent(this, new TaskExtractionArgs() { ProjectFile = projectFile.FileName, TaskExtracted = false, LastTask = true, StatusText = "Extracting task" + lastTask.Name });
 
                         tasksByProject.Add(extractedTaskInfo, tasks);
                     }
