@@ -246,19 +246,19 @@ namespace SPAInternal
                             projectInfo.Add(project, pinfo);
                         }
 
-                        string info = ProjectUtils.TryApplyAllTasksFilter(app);
-                        if (!string.IsNullOrEmpty(info))
+                        string error = ProjectUtils.TryApplyAllTasksFilter(app);
+                        if (!string.IsNullOrEmpty(error))
                         {
                             errorOccurred = true;
-                            ErrorList.Add(info);
+                            ErrorList.Add(error);
                             break;
                         }
 
-                        info = ProjectUtils.TryShowAllTasks(app);
-                        if (!string.IsNullOrEmpty(info))
+                        error = ProjectUtils.TryShowAllTasks(app);
+                        if (!string.IsNullOrEmpty(error))
                         {
                             errorOccurred = true;
-                            ErrorList.Add(info);
+                            ErrorList.Add(error);
                             break;
                         }
 
