@@ -406,8 +406,8 @@ namespace SPAInternal
             IBelrovelTask result = null;
 
             // get the list of "Task Converter" plugins
-            List<IBelrovelTask> tasks = TaskDriverPluginManager.Instance.GetTaskDriverList();
-            foreach (IBelrovelTask t in tasks)
+            List<IBelrovelTask> taskDrivers = TaskDriverPluginManager.Instance.GetTaskDriverList();
+            foreach (IBelrovelTask t in taskDrivers)
             {
                 if (t.CanConvert(task))
                 {
