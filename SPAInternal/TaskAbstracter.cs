@@ -308,7 +308,7 @@ namespace SPAInternal
                         // Need to do this after prefilter..
                         if (projectSet.CurrentProjectPlaceholder)
                         {
-                            projectSet.Name = ((_IProjectDoc)app.ActiveProject).Name;
+                            projectSet.Name = app.ActiveProject.Name;
                         }
 
                         if (TaskExtractionEvent != null)
