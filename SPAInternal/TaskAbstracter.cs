@@ -110,7 +110,6 @@ namespace SPAInternal
         public bool ExtractTasks(Dictionary<ExtractedTaskInformation, List<IBelrovelTask>> tasksByFile, Dictionary<String, ProjectInformation> projectInfo, List<ProjectSetItem> projectSets)
         {
             projectFilesExtracted.Clear();
-            bool breakout = true;
             ErrorList.Clear();
             WarningList.Clear();
 
@@ -131,7 +130,7 @@ namespace SPAInternal
                 }
             }
 
-            return breakout;
+            return true;
         }
 
         private bool RunProjectGlobalPrefilter(ProjectFileSet projectFile)
