@@ -42,10 +42,10 @@ namespace SPAInternal.Objects
         {
             if (outputRendererList == null) { GetOutputRendererList(); }
 
-            var dict = outputRendererList.ToDictionary(p => p.Id, p => p);
-            if (dict.ContainsKey(id))
+            var renderersById = outputRendererList.ToDictionary(p => p.Id, p => p);
+            if (renderersById.ContainsKey(id))
             {
-                return dict[id];
+                return renderersById[id];
             }
             return null;
         }

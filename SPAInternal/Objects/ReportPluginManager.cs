@@ -48,9 +48,9 @@ namespace SPAInternal.Objects
 		public ISPAReport GetReportInstance(string id)
 		{
 			PluginLoader loader = new PluginLoader();
-			Dictionary<string, ISPAReport> enEntryDict = loader.GetPluginList<ISPAReport>(typeof(ISPAReport)).ToDictionary(p => p.Id);
-			if (enEntryDict.ContainsKey(id))
-				return enEntryDict[id];
+			Dictionary<string, ISPAReport> reportsById = loader.GetPluginList<ISPAReport>(typeof(ISPAReport)).ToDictionary(p => p.Id);
+			if (reportsById.ContainsKey(id))
+				return reportsById[id];
 			return null;
 		}
 
@@ -62,9 +62,9 @@ namespace SPAInternal.Objects
 			if (reportList == null)
 				GetReportList();
 
-			Dictionary<string, ISPAReport> enEntryDict = reportList.ToDictionary(p => p.Id, p => p);
-			if (enEntryDict.ContainsKey(id))
-				return enEntryDict[id];
+			Dictionary<string, ISPAReport> reportsById = reportList.ToDictionary(p => p.Id, p => p);
+			if (reportsById.ContainsKey(id))
+				return reportsById[id];
 			return null;
 		}
 	}
