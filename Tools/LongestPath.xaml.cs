@@ -262,9 +262,9 @@ namespace SPA.Tools
                 double totalPercent = 80.0;
                 int total = this.cp.TotalProcessCount;
                 double interval = Math.Round(totalPercent / (double)total, 2);
-                int local_n = e.ProgressPercentage;    // n counts DOWN
-                int local_n2 = total - local_n;        // n2 counts UP
-                double addToPercent = ((double)local_n2 * interval);
+                int stepsLeft = e.ProgressPercentage;
+                int stepsDone = total - stepsLeft;
+                double addToPercent = ((double)stepsDone * interval);
                 this.animatedProgressBar1.Value = 15 + addToPercent;
                 this.textBoxProgress.AppendText(e.UserState.ToString() + "\r\n");
                 this.textBoxProgress.ScrollToEnd();
@@ -277,7 +277,7 @@ namespace SPA.Tools
             {
                 int status = Convert.ToInt32(e.Result);
                 this.animatedProgressBar1.Value = 100;
-                long num = (long)this.cp.TotalPaths;
+                long pathCount = (long)this.cp.TotalPaths;
                 if (status == -1)
                 {
                     this.textBoxProgress.AppendText("0 paths calculated.\r\n");
@@ -290,15 +290,15 @@ namespace SPA.Tools
                 }
 
 				string pathsSingularOrPlural = "";
-				if (num != 1)
+				if (pathCount != 1)
 				{
 					pathsSingularOrPlural = "s";
 				}
 
-				this.textBoxProgress.AppendText(String.Format("Found {0}", string.Format("{0:#,#}", num)) + " path" + pathsSingularOrPlural + ".\r\n");
+				this.textBoxProgress.AppendText(String.Format("Found {0}", string.Format("{0:#,#}", pathCount)) + " path" + pathsSingularOrPlural + ".\r\n");
                 this.textBoxProgress.ScrollToEnd();
                 
-                if (num < 1000L)
+                if (pathCount < 1000L)
                 {
                     this.paths = cp.CriticalPaths;
                     string path = buildReport(settings.LongestPathShowOnePath);
@@ -314,11 +314,11 @@ namespace SPA.Tools
 				    this.textBoxProgress.ScrollToEnd();
 
 				    string isOrWere = "were";
-				    if (num == 1)
+				    if (pathCount == 1)
 				    {
 					    isOrWere = "was";
 				    }
-                    string message = "There " + isOrWere + String.Format(" {0}", string.Format("{0:#,#}", num) + " path" + pathsSingularOrPlural + " that were tied for the longest path.\r\n");
+                    string message = "There " + isOrWere + String.Format(" {0}", string.Format("{0:#,#}", pathCount) + " path" + pathsSingularOrPlural + " that were tied for the longest path.\r\n");
                     message += "Please recalculate with the \"Show One Path Only\" option checked.";
                     MessageBox.Show(message);
                 }
@@ -338,32 +338,32 @@ namespace SPA.Tools
 
         private void backgroundWorkerCriticalPathCalculation_DoWork(object sender, DoWorkEventArgs e)
         {
-        	var settings = e.Argument as LPSettings;
+        	var workerSettings = e.Argument as LPSettings;
             PCUtil util = new PCUtil();
-            var app2 = util.LaunchProject();
+            var workerApp = util.LaunchProject();
 
-            this.cp = new SPA.Tools.criticalpath.CriticalPath(app2.ActiveProject, settings.ApplicationFolder, this.backgroundWorkerCriticalPathCalculation);
+            this.cp = new SPA.Tools.criticalpath.CriticalPath(workerApp.ActiveProject, workerSettings.ApplicationFolder, this.backgroundWorkerCriticalPathCalculation);
             DateTime startd;
 
-            if (settings.Settings.LongestPathUseProjectStart == true)
+            if (workerSettings.Settings.LongestPathUseProjectStart == true)
             {
-				startd = Convert.ToDateTime(app2.ActiveProject.Start);
+				startd = Convert.ToDateTime(workerApp.ActiveProject.Start);
             }
             else
             {
-                startd = settings.Settings.LongestPathStartDate;
+                startd = workerSettings.Settings.LongestPathStartDate;
             }
 
             MSP.Task endTask = null;
 			DateTime endd;
 
-			if (settings.Settings.LongestPathUseProjectEnd == true)
+			if (workerSettings.Settings.LongestPathUseProjectEnd == true)
 			{
-				endd = (DateTime)app2.ActiveProject.Finish;
+				endd = (DateTime)workerApp.ActiveProject.Finish;
 			}
-			else if (settings.UseSettingsEndDate == true)
+			else if (workerSettings.UseSettingsEndDate == true)
 			{
-				endd = settings.Settings.LongestPathEndDate;
+				endd = workerSettings.Settings.LongestPathEndDate;
 			}
 			else
             {
@@ -439,23 +439,23 @@ namespace SPA.Tools
                 result.AppendLine("<p>(Only showing first path)");
             }
             result.AppendLine("</p>");
-            var count = 1;
-            foreach (var item in this.paths)
+            var pathNumber = 1;
+            foreach (var path in this.paths)
             {
-                var list = cp.taskListFromPath(item);
-                var pathsSingularOrPlural = "";
+                var list = cp.taskListFromPath(path);
+                var tasksSingularOrPlural = "";
                 if (list.Count != 1)
                 {
-                    pathsSingularOrPlural = "s";
+                    tasksSingularOrPlural = "s";
                 }
 
                 if (list.Count > 0)
                 {
-                    result.AppendLine("<p><strong>Path #" + count + ":</strong>  <a href=\"data:text/html;charset=utf-8," + count + "\">" + list.Count + " task" + pathsSingularOrPlural + "</a></p>");
+                    result.AppendLine("<p><strong>Path #" + pathNumber + ":</strong>  <a href=\"data:text/html;charset=utf-8," + pathNumber + "\">" + list.Count + " task" + tasksSingularOrPlural + "</a></p>");
                 }
                 else
                 {
-                    result.AppendLine("<p><strong>Path #" + count + ":</strong>  " + list.Count + " task" + pathsSingularOrPlural + "</p>");
+                    result.AppendLine("<p><strong>Path #" + pathNumber + ":</strong>  " + list.Count + " task" + tasksSingularOrPlural + "</p>");
                 }
                 result.AppendLine("<table width=\"95%\" border=\"1\" cellspacing=\"0\" cellpadding=\"4\">");
                 result.AppendLine("<tr>");
@@ -479,7 +479,7 @@ namespace SPA.Tools
                 {
                     break;
                 }
-                count++;
+                pathNumber++;
             }
             result.AppendLine("<br/>");
             result.AppendLine("</div>");
@@ -496,11 +496,11 @@ namespace SPA.Tools
 
             string targetFilename = dataFolder + "\\longestpath.html";
 
-            StreamWriter log;
+            StreamWriter writer;
 
             try
             {
-                log = new StreamWriter(targetFilename);
+                writer = new StreamWriter(targetFilename);
             }
             catch (Exception)
             {
@@ -510,7 +510,7 @@ namespace SPA.Tools
             try
             {
 
-                log.WriteLine(html);
+                writer.WriteLine(html);
             }
             catch (Exception)
             {
@@ -520,7 +520,7 @@ namespace SPA.Tools
             }
             finally
             {
-                log.Close();
+                writer.Close();
             }
             return targetFilename;
         }
