@@ -261,10 +261,10 @@ namespace SPA.Tools
             {
                 double totalPercent = 80.0;
                 int total = this.cp.TotalProcessCount;
-                double interval = Math.Round(totalPercent / (double)total, 2);
+                double interval = Math.Round(totalPercent / total, 2);
                 int stepsLeft = e.ProgressPercentage;
                 int stepsDone = total - stepsLeft;
-                double addToPercent = ((double)stepsDone * interval);
+                double addToPercent = stepsDone * interval;
                 this.animatedProgressBar1.Value = 15 + addToPercent;
                 this.textBoxProgress.AppendText(e.UserState.ToString() + "\r\n");
                 this.textBoxProgress.ScrollToEnd();
@@ -277,7 +277,7 @@ namespace SPA.Tools
             {
                 int status = Convert.ToInt32(e.Result);
                 this.animatedProgressBar1.Value = 100;
-                long pathCount = (long)this.cp.TotalPaths;
+                long pathCount = this.cp.TotalPaths;
                 if (status == -1)
                 {
                     this.textBoxProgress.AppendText("0 paths calculated.\r\n");
