@@ -432,8 +432,7 @@ namespace SPA.Tools
             result.AppendLine("<h2>Results</h2>");
             result.AppendLine("<p>Date: <strong>" + runTime + "</strong><br />Project File: <strong>" + System.Net.WebUtility.HtmlEncode(this.app.ActiveProject.Name) + "</strong></p>");
             result.AppendLine("<p>Paths Found: <strong>" + this.paths.Count + "</strong>");
-            float lp = cp.LongestPathLengthInDays;
-            result.AppendLine("<br />Duration of Longest Path: <strong>" + lp.ToString("f2") + "</strong>");
+            result.AppendLine("<br />Duration of Longest Path: <strong>" + cp.LongestPathLengthInDays.ToString("f2") + "</strong>");
             if (showOnePath)
             {
                 result.AppendLine("<p>(Only showing first path)");
@@ -487,8 +486,7 @@ namespace SPA.Tools
             result.AppendLine("</BODY>");
             result.AppendLine("</HTML>");
 
-            var html = result.ToString();
-            return writeFile(html, settings.ApplicationFolder, settings.ApplicationTitle);
+            return writeFile(result.ToString(), settings.ApplicationFolder, settings.ApplicationTitle);
 		}
 		
         private static string writeFile(string html, string dataFolder, string appTitle)
@@ -548,8 +546,7 @@ namespace SPA.Tools
                 e.Cancel = false;
                 return;
             }
-            Uri uri = e.Uri;
-            string filename = uri.OriginalString;
+            string filename = e.Uri.OriginalString;
             if (!filename.StartsWith("data") && !filename.EndsWith(".html"))
             {
                 e.Cancel = true;
