@@ -71,8 +71,8 @@ namespace SPA.Tools
 
             if (app == null)
             {
-                pculib.PCUtil u = new pculib.PCUtil();
-                app = u.LaunchProject();
+                pculib.PCUtil util = new pculib.PCUtil();
+                app = util.LaunchProject();
             }
 
             buttonPrint.IsEnabled = false;
@@ -154,22 +154,22 @@ namespace SPA.Tools
 
                 MappingRelationship relMapping = GetRelationshipMapping();
 
-                string campValue = textBoxLOETextFieldValue.Text;
-                string campField = "";
-                string campFilter = "";
+                string loeFieldValue = textBoxLOETextFieldValue.Text;
+                string loeFieldName = "";
+                string loeFilterName = "";
 
                 if (comboBoxLOEFilterName.SelectedItem != null)
                 {
-                    campFilter = comboBoxLOEFilterName.SelectedItem.ToString();
+                    loeFilterName = comboBoxLOEFilterName.SelectedItem.ToString();
                 }
                 
                 if (radioButtonLOECustomTextField.IsChecked == true)
                 {
-                    campField = comboBoxLOETextFieldName.SelectedItem.ToString();
+                    loeFieldName = comboBoxLOETextFieldName.SelectedItem.ToString();
                 }
                 if (radioButtonLOECustomFlag.IsChecked == true)
                 {
-                    campField = comboBoxLOEFlagField.SelectedItem.ToString();
+                    loeFieldName = comboBoxLOEFlagField.SelectedItem.ToString();
                 }
 
                 DetailPlanningPeriod planningPeriod = DetailPlanningPeriod.NoPlanningPeriod;
@@ -199,9 +199,9 @@ namespace SPA.Tools
                     ProjectFileName = fileHistoryControl.SelectedFile,
                     ApplicationFolder = appDataFolder,
                     LOEMappingRelationship = relMapping,
-                    LOEFieldName = campField,
-                    LOEFieldValue = campValue,
-                    LOEFilterName = campFilter,
+                    LOEFieldName = loeFieldName,
+                    LOEFieldValue = loeFieldValue,
+                    LOEFilterName = loeFilterName,
                     PlanningPeriod = planningPeriod,
                     DetailPeriodEndDate = periodEndDate
                 });                
@@ -465,24 +465,24 @@ namespace SPA.Tools
                 sb.AppendLine("Having leads (negative lag) in a schedule makes it harder to analyze the critical path, distorts the total float in a schedule, and may cause resource conflicts. For these reasons, using leads in a schedule is not encouraged and the goal is 0%.<p>");
 
                 sb.AppendLine("Score: ");
-                int tc = dcmaTool.HaveLeadTasks.Count;
-                int lc = dcmaTool.numTotalLeads();
-                resultcode = (lc > 0) ? "noncompliant" : "compliant";
+                int taskCount = dcmaTool.HaveLeadTasks.Count;
+                int leadCount = dcmaTool.numTotalLeads();
+                resultcode = (leadCount > 0) ? "noncompliant" : "compliant";
                 sb.Append("<span class=\"" + resultcode + "\">");
-                sb.Append(lc + " (");
+                sb.Append(leadCount + " (");
                 score = dcmaTool.HaveLeadScore;
                 sb.Append(score.ToString("f2"));
                 sb.Append("%)");
                 sb.AppendLine("</span><p>");
 
-                if (lc == 0)
+                if (leadCount == 0)
                 {
                     sb.AppendLine("Have Leads: 0 links");
                 }
                 else
                 {
-                    sb.Append("Have Leads: <a href=\"#haveleadtasks\">" + tc);
-                    sb.AppendLine(" Task" + ((tc == 1) ? "" : "s") + "</a>");
+                    sb.Append("Have Leads: <a href=\"#haveleadtasks\">" + taskCount);
+                    sb.AppendLine(" Task" + ((taskCount == 1) ? "" : "s") + "</a>");
                     sb.AppendLine("&nbsp;&nbsp;&nbsp;<a href=\"data:text/html;charset=utf-8,2\">Filter in Project</a>");
                 }
 
@@ -491,24 +491,24 @@ namespace SPA.Tools
                 sb.AppendLine("Having lags in a schedule makes it harder to analyze the critical path and can be used to manipulate float or constrain the schedule.  The goal is 5% or less.<p>");
 
                 sb.AppendLine("Score: ");
-                int ht = dcmaTool.HaveLagTasks.Count;
-                int ltc = dcmaTool.numTotalLags();
+                int lagTaskCount = dcmaTool.HaveLagTasks.Count;
+                int lagCount = dcmaTool.numTotalLags();
                 score = dcmaTool.HaveLagScore;
                 resultcode = (score > 5.0) ? "noncompliant" : "compliant";
                 sb.Append("<span class=\"" + resultcode + "\">");
-                sb.Append(ltc + " (");
+                sb.Append(lagCount + " (");
                 sb.Append(score.ToString("f2"));
                 sb.AppendLine("%)</span>");
                 sb.AppendLine("<p>");
 
-                if (ltc == 0)
+                if (lagCount == 0)
                 {
                     sb.AppendLine("Have Lags: 0 Links");
                 }
                 else
                 {
-                    sb.Append("Have Lags: <a href=\"#havelagtasks\">" + ht);
-                    sb.AppendLine(" Task" + ((ht == 1) ? "" : "s") + "</a>");
+                    sb.Append("Have Lags: <a href=\"#havelagtasks\">" + lagTaskCount);
+                    sb.AppendLine(" Task" + ((lagTaskCount == 1) ? "" : "s") + "</a>");
                     sb.AppendLine("&nbsp;&nbsp;&nbsp;<a href=\"data:text/html;charset=utf-8,3\">Filter in Project</a>");
                 }
 
@@ -670,31 +670,31 @@ namespace SPA.Tools
                 sb.AppendLine("Tasks that haven't yet started should not have projected start or finish dates before the status date.  If they do, we know already that they're wrong.  For the same reason, there should not be any actual start dates after the status date. The goal for both metrics is 0%<p>");
 
                 sb.AppendLine("Scores:<p>");
-                tc = dcmaTool.InvalidForecastDatesTasks.Count;
-                resultcode = (tc > 0) ? "noncompliant" : "compliant";
+                taskCount = dcmaTool.InvalidForecastDatesTasks.Count;
+                resultcode = (taskCount > 0) ? "noncompliant" : "compliant";
                 sb.AppendLine("Invalid Forecast Dates: ");
                 sb.Append("<span class=\"" + resultcode + "\">");
                 sb.Append(" (" + dcmaTool.InvalidForecastDatesScore.ToString("f2") + "%)");
                 sb.AppendLine("</span>&nbsp;&nbsp;&nbsp;");
-                if (tc == 0)
+                if (taskCount == 0)
                     sb.AppendLine("0 Tasks <span class=\"compliant\">(0.0%)</span>");
                 else 
                 {
-                    sb.Append("<a href=\"#ifdtasks\">" + tc + " Task" + ((tc == 1) ? "" : "s") + "</a>");
+                    sb.Append("<a href=\"#ifdtasks\">" + taskCount + " Task" + ((taskCount == 1) ? "" : "s") + "</a>");
                     sb.AppendLine("&nbsp;&nbsp;&nbsp;<a href=\"data:text/html;charset=utf-8,9f\">Filter in Project</a>");
                 }
 
-                tc = dcmaTool.InvalidActualDatesTasks.Count;
-                resultcode = (tc > 0) ? "noncompliant" : "compliant";
+                taskCount = dcmaTool.InvalidActualDatesTasks.Count;
+                resultcode = (taskCount > 0) ? "noncompliant" : "compliant";
                 sb.AppendLine("<br />Invalid Actual Dates: ");
                 sb.Append("<span class=\"" + resultcode + "\">");
                 sb.Append(" (" + dcmaTool.InvalidActualDatesScore.ToString("f2") + "%)");
                 sb.AppendLine("</span>&nbsp;&nbsp;&nbsp;");
-                if (tc == 0)
+                if (taskCount == 0)
                     sb.AppendLine("0 Tasks <span class=\"compliant\">(0.0%)</span>");
                 else
                 {
-                    sb.Append("<a href=\"#iadtasks\">" + tc + " Task" + ((tc == 1) ? "" : "s") + "</a>");
+                    sb.Append("<a href=\"#iadtasks\">" + taskCount + " Task" + ((taskCount == 1) ? "" : "s") + "</a>");
                     sb.AppendLine("&nbsp;&nbsp;&nbsp;<a href=\"data:text/html;charset=utf-8,9a\">Filter in Project</a><p>");
                 }
 
@@ -703,18 +703,18 @@ namespace SPA.Tools
                 sb.AppendLine("Tasks that have at least one day of duration should have baseline work and/or cost assigned.  Otherwise, cost projections for the project will not be valid.  The goal is 0%.<p>");
 
                 sb.AppendLine("Score: ");
-                tc = dcmaTool.NoAssignedResourcesTasks.Count;
+                taskCount = dcmaTool.NoAssignedResourcesTasks.Count;
                 score = dcmaTool.NoAssignedResourcesScore;
-                resultcode = (tc > 0) ? "noncompliant" : "compliant";
+                resultcode = (taskCount > 0) ? "noncompliant" : "compliant";
                 sb.Append("<span class=\"" + resultcode + "\">");
                 sb.Append(score.ToString("f2"));
                 sb.AppendLine("%</span>");
                 sb.AppendLine("<p>");
 
-                if (tc > 0)
+                if (taskCount > 0)
                 {
-                    sb.Append("No Assigned Resources: <a href=\"#nartasks\">" + tc);
-                    sb.AppendLine(" Task" + ((tc == 1) ? "" : "s") + "</a>");
+                    sb.Append("No Assigned Resources: <a href=\"#nartasks\">" + taskCount);
+                    sb.AppendLine(" Task" + ((taskCount == 1) ? "" : "s") + "</a>");
                     sb.AppendLine("&nbsp;&nbsp;&nbsp;<a href=\"data:text/html;charset=utf-8,10\">Filter in Project</a>");
                 }
                 else
@@ -1053,24 +1053,24 @@ namespace SPA.Tools
                 return;
             }
 
-            string s = e.Uri.OriginalString;
+            string address = e.Uri.OriginalString;
 
             // Ignore anything that isn't a data string or a persisted file.
-            if (s.StartsWith("data") == false && s.Contains(".html") == false)
+            if (address.StartsWith("data") == false && address.Contains(".html") == false)
             {
                 e.Cancel = true;
                 return;
             }
 
             // they are selecting an html file, which is fine
-            if (s.StartsWith("data") == false)
+            if (address.StartsWith("data") == false)
             {
                 e.Cancel = false;
                 return;
             }
             
             // lets handle the click on the browser
-            string command = s.Substring(29); // hack, the filter link is always 29 chars 
+            string command = address.Substring(29); // hack, the filter link is always 29 chars 
             List<string> selectedTaskUIDs = null;
             switch (command)
             {
