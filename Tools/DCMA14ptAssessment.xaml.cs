@@ -302,8 +302,7 @@ namespace SPA.Tools
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            DCMASettings settings = (e.Argument as DCMASettings);
-            dcmaTool = new DCMATool(null, settings, backgroundWorker);
+            dcmaTool = new DCMATool(null, e.Argument as DCMASettings, backgroundWorker);
             e.Result = dcmaTool.calculate();
         }
 
@@ -312,7 +311,6 @@ namespace SPA.Tools
             if (dcmaTool == null)
                 return;
 
-            string path = appDataFolder;
             StringBuilder sb = new StringBuilder();
             
             sb.AppendLine("<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">");
@@ -394,11 +392,9 @@ namespace SPA.Tools
 
             if (dcmaTool.messageCount() > 0)
             {
-                List<string> l = dcmaTool.Messages;
-
                 sb.AppendLine("<table width=\"90%\" border=\"1\" cellspacing=\"0\" cellpadding=\"4\">");
 
-				foreach (string msg in l)
+				foreach (string msg in dcmaTool.Messages)
                 {
                     sb.AppendLine("<tr><td>" + msg + "</td></tr>");
                 }
@@ -775,10 +771,8 @@ namespace SPA.Tools
                 sb.AppendLine("<p>");
                 sb.AppendLine("Latest Finish Date: " + dcmaTool.LatestFinish.ToString("MM/dd/yyyy") + "<br>");
                 sb.AppendLine("Task With Latest Finish Date: " + System.Net.WebUtility.HtmlEncode(dcmaTool.LatestFinishTask.Name) + "<br>");
-                Single length = dcmaTool.CpliLengthInDays;
-                sb.AppendLine("Critical Path Length: " + length.ToString("f2") + " days<br>");
-                Single comFloat = dcmaTool.CpliFloatInDays;
-                sb.AppendLine("Total Float: " + comFloat.ToString("f3") + " days<p>");
+                sb.AppendLine("Critical Path Length: " + dcmaTool.CpliLengthInDays.ToString("f2") + " days<br>");
+                sb.AppendLine("Total Float: " + dcmaTool.CpliFloatInDays.ToString("f3") + " days<p>");
 
                 sb.AppendLine("CPLI: ");
                 if (dcmaTool.CpliLength > 0)
@@ -938,7 +932,7 @@ namespace SPA.Tools
             sb.AppendLine("</BODY>");
             sb.AppendLine("</HTML>");
 
-            string filename = path + "\\14ptAssessment.html";
+            string filename = appDataFolder + "\\14ptAssessment.html";
             StreamWriter file = new StreamWriter(filename);
             try
             {
