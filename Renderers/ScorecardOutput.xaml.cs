@@ -13,14 +13,11 @@ using System.Windows.Media.Imaging;
 using ActiproSoftware.Windows.Controls.Docking;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Win32;
-using ClipboardImage = System.Windows.Forms.Clipboard;
 
 using ApColor  = System.Drawing.Color;
-using ApImage  = System.Drawing.Image;
 using ApBitmap = System.Drawing.Bitmap;
 using ApRectangle = System.Drawing.Rectangle;
 using ApGraphics = System.Drawing.Graphics;
-using ApBrush = System.Drawing.Brush;
 using ApPen = System.Drawing.Pen;
 using ApSolidBrush = System.Drawing.SolidBrush;
 using ApFont = System.Drawing.Font;
