@@ -14,13 +14,13 @@ using ActiproSoftware.Windows.Controls.Docking;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Win32;
 
-using ApColor  = System.Drawing.Color;
-using ApBitmap = System.Drawing.Bitmap;
-using ApRectangle = System.Drawing.Rectangle;
-using ApGraphics = System.Drawing.Graphics;
-using ApPen = System.Drawing.Pen;
-using ApSolidBrush = System.Drawing.SolidBrush;
-using ApFont = System.Drawing.Font;
+using GdiColor  = System.Drawing.Color;
+using GdiBitmap = System.Drawing.Bitmap;
+using GdiRectangle = System.Drawing.Rectangle;
+using GdiGraphics = System.Drawing.Graphics;
+using GdiPen = System.Drawing.Pen;
+using GdiSolidBrush = System.Drawing.SolidBrush;
+using GdiFont = System.Drawing.Font;
 
 namespace Renderers
 {
@@ -105,12 +105,12 @@ namespace Renderers
                 if (printDialog.ShowDialog() == true)
                 {
                     int stripsPerPage = 35;
-                    List<ApBitmap> images = ProducePagedBitmap(stripsPerPage);
+                    List<GdiBitmap> images = ProducePagedBitmap(stripsPerPage);
 
                     //Create fixed document
                     FixedDocument document = new FixedDocument();
                     document.DocumentPaginator.PageSize = new Size(96 * 8.5, 96 * 11);
-                    foreach (ApBitmap picture in images)
+                    foreach (GdiBitmap picture in images)
                     {
                         IntPtr hBitmap = picture.GetHbitmap();
                         System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
@@ -146,7 +146,7 @@ namespace Renderers
 
         private void buttonSave_Click(object sender, RoutedEventArgs e)
         {
-            ApBitmap 
+            GdiBitmap 
             finalBitmap = ProduceFinalBitmap();
             if (finalBitmap != null)
             {
@@ -200,7 +200,7 @@ namespace Renderers
 
         private void buttonCopy_Click(object sender, RoutedEventArgs e)
         {
-            ApBitmap finalBitmap = ProduceFinalBitmap();
+            GdiBitmap finalBitmap = ProduceFinalBitmap();
             if (finalBitmap != null)
             {
                 try
@@ -227,10 +227,10 @@ namespace Renderers
 
         }
 
-        private List<ApBitmap> ProducePagedBitmap(int stripsPerPage)
+        private List<GdiBitmap> ProducePagedBitmap(int stripsPerPage)
         {
             DocumentWindow window = null;
-            List<ApBitmap> pagesList = new List<ApBitmap>();
+            List<GdiBitmap> pagesList = new List<GdiBitmap>();
             foreach (DocumentWindow win in this.tabbedMDIContainer.DockSite.Documents)
             {
                 if (win.IsSelected)
@@ -259,15 +259,15 @@ namespace Renderers
                     int pagebreakPosition = 0;
                     int client_height = 0;
 
-                    ApBitmap headerStrip = DrawHeading(width, window.Title);
+                    GdiBitmap headerStrip = DrawHeading(width, window.Title);
                     pagebreakPosition += headerStrip.Height;
                     
-                    ApBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
+                    GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
 
                     height = oscore.Height * stripsPerPage;
                     height += headerStrip.Height;
-                    ApBitmap bmp = new ApBitmap(width, height);
-                    ApGraphics gfx = ApGraphics.FromImage(bmp);
+                    GdiBitmap bmp = new GdiBitmap(width, height);
+                    GdiGraphics gfx = GdiGraphics.FromImage(bmp);
                     pagesList.Add(bmp);
                     //Draw Heading
                     gfx.DrawImage(headerStrip, 0, 0, width, headerStrip.Height);
@@ -275,7 +275,7 @@ namespace Renderers
                     {
 
                         ScoreStrip objStrip = userControl.ScorecardPanel.ScoreStrips[currentStrip];
-                        ApBitmap score = objStrip.RenderAsBitmap(width, 0, 0);
+                        GdiBitmap score = objStrip.RenderAsBitmap(width, 0, 0);
 
 
                         gfx.DrawImage(score, 0, pagebreakPosition, width, score.Height);
@@ -292,10 +292,10 @@ namespace Renderers
         /// Takes the screenshot of the current Scorecard displayed on screen
         /// </summary>
         /// <returns></returns>
-        private ApBitmap ProduceFinalBitmap()
+        private GdiBitmap ProduceFinalBitmap()
         {
             DocumentWindow window = null;
-            ApBitmap bmp = null;
+            GdiBitmap bmp = null;
             foreach (DocumentWindow win in this.tabbedMDIContainer.DockSite.Documents)
             {
                 if (win.IsSelected)
@@ -315,23 +315,23 @@ namespace Renderers
                 int height = 0;
                 int client_height = 0;
 
-                ApBitmap headerStrip = DrawHeading(width, window.Title);
+                GdiBitmap headerStrip = DrawHeading(width, window.Title);
                 client_height += headerStrip.Height;
 
 
                 //Determine Actual Dimensions of the Score Strip
-                ApBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(700, 0, 0);
+                GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(700, 0, 0);
 
                 height = oscore.Height * userControl.ScorecardPanel.ScoreStrips.Count;
                 height += headerStrip.Height;
-                bmp = new ApBitmap(width, height);
-                ApGraphics gfx = ApGraphics.FromImage(bmp);
+                bmp = new GdiBitmap(width, height);
+                GdiGraphics gfx = GdiGraphics.FromImage(bmp);
 
                 gfx.DrawImage(headerStrip, 0, 0, width, headerStrip.Height);
 
                 foreach (ScoreStrip strip in userControl.ScorecardPanel.ScoreStrips)
                 {
-                    ApBitmap score = strip.RenderAsBitmap(width, 0, 0);
+                    GdiBitmap score = strip.RenderAsBitmap(width, 0, 0);
 
                     gfx.DrawImage(score, 0, client_height, width, score.Height);
                     client_height += score.Height;
@@ -346,17 +346,17 @@ namespace Renderers
         /// <param name="width"></param>
         /// <param name="title"></param>
         /// <returns></returns>
-        private ApBitmap DrawHeading(int width, string title)
+        private GdiBitmap DrawHeading(int width, string title)
         {
-            ApFont fnt = new ApFont("Arial", 10);
+            GdiFont fnt = new GdiFont("Arial", 10);
             int strip_height = 48;
 
-            ApBitmap header_strip = new ApBitmap(width, strip_height,
+            GdiBitmap header_strip = new GdiBitmap(width, strip_height,
                 System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            ApRectangle strip_rect = new ApRectangle(0, 0, width, strip_height);
-            ApGraphics strip_gfx = ApGraphics.FromImage(header_strip);
+            GdiRectangle strip_rect = new GdiRectangle(0, 0, width, strip_height);
+            GdiGraphics strip_gfx = GdiGraphics.FromImage(header_strip);
             strip_gfx.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-            ApSolidBrush fgbrush = new ApSolidBrush(ApColor.Black);
+            GdiSolidBrush fgbrush = new GdiSolidBrush(GdiColor.Black);
             System.Drawing.SizeF sz = strip_gfx.MeasureString(DateTime.Now.ToString("g"), fnt);
 
             float txt_height = sz.Height;
@@ -364,13 +364,13 @@ namespace Renderers
             float top_row_pos = 5;
             System.Drawing.StringFormat strfmt = new System.Drawing.StringFormat();
             strfmt.Alignment = System.Drawing.StringAlignment.Far;
-            strip_gfx.FillRectangle(new ApSolidBrush(ApColor.White), strip_rect);
+            strip_gfx.FillRectangle(new GdiSolidBrush(GdiColor.White), strip_rect);
             strip_gfx.DrawString("Project Analyzer Scorecard", fnt, fgbrush, left_column_pos, top_row_pos);
             strip_gfx.DrawString(DateTime.Now.ToString("g"), fnt, fgbrush, header_strip.Width - sz.Width - 5f, top_row_pos, strfmt);
 
             top_row_pos += txt_height + 2;
             strip_gfx.DrawString(title, fnt, fgbrush, left_column_pos, top_row_pos);
-            ApPen outline = new ApPen(fgbrush);
+            GdiPen outline = new GdiPen(fgbrush);
             //Bottom Line
             strip_gfx.DrawLine(outline, 0, strip_height - 3, width, strip_height - 3);
 
@@ -452,7 +452,7 @@ namespace Renderers
                     PpSlideLayout.ppLayoutBlank);
                 Shape tboxTitle = slide.Shapes.AddShape(Microsoft.Office.Core.MsoAutoShapeType.msoShapeRectangle, 10, 3, 700, 38);
                 tboxTitle.TextFrame.TextRange.Text = String.Format("{0}\r\n{1:g}", displayName, DateTime.Now);
-                ApColor c = ApColor.White;
+                GdiColor c = GdiColor.White;
                 int iColor = 0;
                 iColor = c.R | c.G << 8 | c.B << 16;
                 slide.Background.Fill.BackColor.RGB = iColor;
@@ -466,7 +466,7 @@ namespace Renderers
                 int slicePadding = 20;
                 foreach (ScoreStrip strip in scoreStrips)
                 {
-                    ApBitmap score = strip.RenderAsBitmap(700, 0, 0);
+                    GdiBitmap score = strip.RenderAsBitmap(700, 0, 0);
 
                     IntPtr hBitmap = score.GetHbitmap();
                     BitmapSource bmpSrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
