@@ -35,7 +35,7 @@ namespace Renderers
             public SPACommon.Objects.ReportOutput ReportOutputItem { get; set; }
         }
 
-        private const int twips = 96;
+        private const int pixelsPerInch = 96;
 
         [DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
