@@ -109,7 +109,7 @@ namespace Renderers
 
                     //Create fixed document
                     FixedDocument document = new FixedDocument();
-                    document.DocumentPaginator.PageSize = new Size(96 * 8.5, 96 * 11);
+                    document.DocumentPaginator.PageSize = new Size(pixelsPerInch * 8.5, pixelsPerInch * 11);
                     foreach (GdiBitmap picture in images)
                     {
                         IntPtr hBitmap = picture.GetHbitmap();
@@ -138,8 +138,8 @@ namespace Renderers
             FixedPage firstPage = new FixedPage();
             firstPage.Background = Brushes.White;
             firstPage.Margin = new Thickness(48);
-            firstPage.Width = 96.0 * widthInInches;
-            firstPage.Height = 96.0 * heightInInches;
+            firstPage.Width = pixelsPerInch * widthInInches;
+            firstPage.Height = pixelsPerInch * heightInInches;
             return firstPage;
         }
         #endregion
@@ -320,7 +320,7 @@ namespace Renderers
 
 
                 //Determine Actual Dimensions of the Score Strip
-                GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(700, 0, 0);
+                GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
 
                 height = oscore.Height * userControl.ScorecardPanel.ScoreStrips.Count;
                 height += headerStrip.Height;
