@@ -53,16 +53,16 @@ namespace Renderers
         public void AddScorecard(SPACommon.Objects.ReportOutput reportOutput, SPACommon.Objects.ExtractedTaskInformation key)
         {
             SPAInternal.Globals.Log.WriteLogLine(SPAInternal.LogType.LogInfo, "AddScorecard: " + key);
-            ScorecardUserControl positionScore = new ScorecardUserControl();
-            positionScore.ScorecardPanel.RenderScorecard(reportOutput, key);
-            positionScore.ScorecardPanel.FilterLinkClicked += FilterClicked;
+            ScorecardUserControl scorecardControl = new ScorecardUserControl();
+            scorecardControl.ScorecardPanel.RenderScorecard(reportOutput, key);
+            scorecardControl.ScorecardPanel.FilterLinkClicked += FilterClicked;
             string title = key.ProjectSet;
             title += (key.PrefilterApplied ? " (pre-filtered)" : "");
             DocumentWindow window = new DocumentWindow(this.dockSite);
             window.Title = title;
             ReportNamePair pair = new ReportNamePair() { TaskInformation = key, ReportOutputItem = reportOutput };
             window.Tag = pair;
-            window.Content = positionScore;
+            window.Content = scorecardControl;
             this.tempOutput = reportOutput;
         }
 
@@ -113,17 +113,17 @@ namespace Renderers
                     foreach (GdiBitmap picture in images)
                     {
                         IntPtr hBitmap = picture.GetHbitmap();
-                        System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        System.Windows.Media.Imaging.BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                         DeleteObject(hBitmap);
                         PageContent pageContent = new PageContent();
-                        FixedPage firstPage = CreateFixedPage(11, 8.5);
+                        FixedPage page = CreateFixedPage(11, 8.5);
                         Image image = new Image();
-                        image.Source = personalPic;
-                        image.Height = personalPic.Height;
-                        image.Width = personalPic.Width;
-                        firstPage.Children.Add(image);
+                        image.Source = bitmapSource;
+                        image.Height = bitmapSource.Height;
+                        image.Width = bitmapSource.Width;
+                        page.Children.Add(image);
 
-                        ((System.Windows.Markup.IAddChild)pageContent).AddChild(firstPage);
+                        ((System.Windows.Markup.IAddChild)pageContent).AddChild(page);
                         document.Pages.Add(pageContent);
                     }
                     //Send content to the printer
@@ -135,12 +135,12 @@ namespace Renderers
 
         private FixedPage CreateFixedPage(double heightInInches, double widthInInches)
         {
-            FixedPage firstPage = new FixedPage();
-            firstPage.Background = Brushes.White;
-            firstPage.Margin = new Thickness(48);
-            firstPage.Width = pixelsPerInch * widthInInches;
-            firstPage.Height = pixelsPerInch * heightInInches;
-            return firstPage;
+            FixedPage page = new FixedPage();
+            page.Background = Brushes.White;
+            page.Margin = new Thickness(48);
+            page.Width = pixelsPerInch * widthInInches;
+            page.Height = pixelsPerInch * heightInInches;
+            return page;
         }
         #endregion
 
@@ -151,7 +151,7 @@ namespace Renderers
             if (finalBitmap != null)
             {
                 IntPtr hBitmap = finalBitmap.GetHbitmap();
-                System.Windows.Media.Imaging.BitmapSource personalPic = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                System.Windows.Media.Imaging.BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 DeleteObject(hBitmap);
                 Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
                 dialog.AddExtension = true;
@@ -167,23 +167,23 @@ namespace Renderers
                     {
                         case ".bmp":
                             BmpBitmapEncoder bmpEncoder = new BmpBitmapEncoder();
-                            bmpEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(personalPic));
+                            bmpEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapSource));
                             bmpEncoder.Save(stream);
                             break;
                         case ".jpg":
                         case ".jpeg":
                             JpegBitmapEncoder jpgEncoder = new JpegBitmapEncoder();
-                            jpgEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(personalPic));
+                            jpgEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapSource));
                             jpgEncoder.Save(stream);
                             break;
                         case ".gif":
                             GifBitmapEncoder gifEncoder = new GifBitmapEncoder();
-                            gifEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(personalPic));
+                            gifEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapSource));
                             gifEncoder.Save(stream);
                             break;
                         case ".png":
                             PngBitmapEncoder encoder = new PngBitmapEncoder();
-                            encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(personalPic));
+                            encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapSource));
                             encoder.Save(stream);
                             break;
                     }
@@ -257,31 +257,31 @@ namespace Renderers
                 {
                     int height = 0;
                     int pagebreakPosition = 0;
-                    int client_height = 0;
+                    int stripsOnPage = 0;
 
                     GdiBitmap headerStrip = DrawHeading(width, window.Title);
                     pagebreakPosition += headerStrip.Height;
                     
-                    GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
+                    GdiBitmap firstStripBitmap = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
 
-                    height = oscore.Height * stripsPerPage;
+                    height = firstStripBitmap.Height * stripsPerPage;
                     height += headerStrip.Height;
                     GdiBitmap bmp = new GdiBitmap(width, height);
                     GdiGraphics gfx = GdiGraphics.FromImage(bmp);
                     pagesList.Add(bmp);
                     //Draw Heading
                     gfx.DrawImage(headerStrip, 0, 0, width, headerStrip.Height);
-                    while (client_height < stripsPerPage && currentStrip < totalStrips)
+                    while (stripsOnPage < stripsPerPage && currentStrip < totalStrips)
                     {
 
-                        ScoreStrip objStrip = userControl.ScorecardPanel.ScoreStrips[currentStrip];
-                        GdiBitmap score = objStrip.RenderAsBitmap(width, 0, 0);
+                        ScoreStrip strip = userControl.ScorecardPanel.ScoreStrips[currentStrip];
+                        GdiBitmap score = strip.RenderAsBitmap(width, 0, 0);
 
 
                         gfx.DrawImage(score, 0, pagebreakPosition, width, score.Height);
                         pagebreakPosition += score.Height;
                         currentStrip++;
-                        client_height++;
+                        stripsOnPage++;
                     }
                 }
             }
@@ -320,9 +320,9 @@ namespace Renderers
 
 
                 //Determine Actual Dimensions of the Score Strip
-                GdiBitmap oscore = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
+                GdiBitmap firstStripBitmap = userControl.ScorecardPanel.ScoreStrips[0].RenderAsBitmap(width, 0, 0);
 
-                height = oscore.Height * userControl.ScorecardPanel.ScoreStrips.Count;
+                height = firstStripBitmap.Height * userControl.ScorecardPanel.ScoreStrips.Count;
                 height += headerStrip.Height;
                 bmp = new GdiBitmap(width, height);
                 GdiGraphics gfx = GdiGraphics.FromImage(bmp);
