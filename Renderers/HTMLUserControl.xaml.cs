@@ -318,10 +318,10 @@ namespace Renderers
                 row.className = index.Even() ? "even" : "odd";
 
                 string uniqueId = task.UniqueIdentifier;
-                int dotIndex = task.UniqueIdentifier.IndexOf("|");
-                if (dotIndex != -1)
+                int separatorIndex = task.UniqueIdentifier.IndexOf("|");
+                if (separatorIndex != -1)
                 {
-                    uniqueId = uniqueId.Substring(dotIndex + 1, uniqueId.Length - dotIndex - 1);
+                    uniqueId = uniqueId.Substring(separatorIndex + 1, uniqueId.Length - separatorIndex - 1);
                 }
 
                 row.appendChild((IHTMLDOMNode)GenerateTaskCellItem(doc, uniqueId));
@@ -347,9 +347,9 @@ namespace Renderers
 
         private HTMLTableCell GenerateTaskCellItem(HTMLDocument doc, string name)
         {
-            var cellHeader = doc.createElement("td") as HTMLTableCell;
-            cellHeader.innerText = name;
-            return cellHeader;
+            var cell = doc.createElement("td") as HTMLTableCell;
+            cell.innerText = name;
+            return cell;
         }
 
         /*
@@ -755,7 +755,7 @@ namespace Renderers
                              */
                             bool handledCopyRow = true;
                             IHTMLElementCollection collection = null;
-                            foreach (ReportOutputItem outputPair in this.reportOutput.OutputItems)
+                            foreach (ReportOutputItem outputItem in this.reportOutput.OutputItems)
                             {
                                 //we already have cells, so skip the copy
                                 if (handledCopyRow == true)
@@ -768,10 +768,10 @@ namespace Renderers
                                     var newRow = doc.createElement("tr") as IHTMLDOMNode;
 
                                     // now copy it to the table
-                                    foreach (string columns in orderedCellNames)
+                                    foreach (string cellName in orderedCellNames)
                                     {
-                                        var cc = doc.createElement("td") as IHTMLDOMNode;
-                                        newRow.appendChild(cc);
+                                        var newCell = doc.createElement("td") as IHTMLDOMNode;
+                                        newRow.appendChild(newCell);
                                     }
 
                                     if (element.parentElement is HTMLTableSection)
@@ -783,7 +783,7 @@ namespace Renderers
                                     collection = (newRow as HTMLTableRow).getElementsByTagName("td");
                                 }
 
-                                int index2 = 0;
+                                int cellIndex = 0;
                                 foreach (IHTMLElement ieCell in collection)
                                 {
                                     if (ieCell is HTMLTableCell == false)
@@ -792,27 +792,27 @@ namespace Renderers
                                     }
 
                                     HTMLTableCell htmlCell = ieCell as HTMLTableCell;
-                                    Score currentScore = outputPair.Score[this.key];
+                                    Score currentScore = outputItem.Score[this.key];
 
-                                    if (orderedCellNames[index2].ToLower() == "name" && this.createTaskSheet == true && currentScore.Raw > 0f)
+                                    if (orderedCellNames[cellIndex].ToLower() == "name" && this.createTaskSheet == true && currentScore.Raw > 0f)
                                     {
                                         string id = System.Guid.NewGuid().ToString();
                                         sheetInformation.Add(id, currentScore.MatchedTasks);
-                                        this.sheetNames.Add(id, outputPair.Criteria.Name);
-                                        ieCell.innerHTML = "<a href=\"#" + id + "\">" + RendererCommon.GetFieldText(orderedCellNames[index2],
+                                        this.sheetNames.Add(id, outputItem.Criteria.Name);
+                                        ieCell.innerHTML = "<a href=\"#" + id + "\">" + RendererCommon.GetFieldText(orderedCellNames[cellIndex],
                                                                                                                     InternalReportType.Simple,
-                                                                                                                    outputPair,
+                                                                                                                    outputItem,
                                                                                                                     this.key) + "</a>";
                                     }
                                     else
                                     {
-                                        htmlCell.innerText = RendererCommon.GetFieldText(orderedCellNames[index2],
+                                        htmlCell.innerText = RendererCommon.GetFieldText(orderedCellNames[cellIndex],
                                                                                            InternalReportType.Simple,
-                                                                                           outputPair,
+                                                                                           outputItem,
                                                                                            this.key);
                                     }
 
-                                    index2++;
+                                    cellIndex++;
                                 }
                             }
 
