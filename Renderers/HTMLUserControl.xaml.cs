@@ -289,8 +289,8 @@ namespace Renderers
 
         private void GenerateTaskTable(HTMLDocument doc, string tableAnchorName, List<TaskInformation> tasks)
         {
-            var anchor = (IHTMLElement)doc.createElement("<a name=\"" + tableAnchorName + "\">");
-            var headlineItem = (IHTMLElement)doc.createElement("<h2>");
+            var anchor = doc.createElement("<a name=\"" + tableAnchorName + "\">");
+            var headlineItem = doc.createElement("<h2>");
             headlineItem.innerText = this.sheetNames[tableAnchorName];
 
             var body = doc.body as HTMLBody;
@@ -399,14 +399,14 @@ namespace Renderers
                         if (innerValue == "scoringmatrix")
                         {
                             tableCell.innerText = "";
-                            var htmlMatrix = (IHTMLElement)doc.createElement("table");
+                            var htmlMatrix = doc.createElement("table");
                             tableCell.appendChild((IHTMLDOMNode)htmlMatrix);
                             matrix = htmlMatrix as HTMLTable;
 
                             // create the lables on top
                             var topRow = doc.createElement("tr");
                             var topHeader = topRow as HTMLTableRow;
-                            var firstCell = (IHTMLElement)doc.createElement("td");
+                            var firstCell = doc.createElement("td");
                             topHeader.appendChild((IHTMLDOMNode)firstCell);
 
                             var orderedColumns = reportOutput.OutputItems.Where(p => p.ColumnNumber > 0).OrderBy(p => p.ColumnNumber).ToList();
@@ -559,7 +559,7 @@ namespace Renderers
                             foreach (var pKey in orderedKeys)
                             {
                                 var columnHeaderCell = doc.createElement("td") as IHTMLDOMNode;
-                                topHeader.appendChild((IHTMLDOMNode)columnHeaderCell);
+                                topHeader.appendChild(columnHeaderCell);
                                 HTMLTableCell columnHeaderTableCell = columnHeaderCell as HTMLTableCell;
                                 columnHeaderTableCell.innerHTML = Path.GetFileName(pKey.FileName);
                             }
