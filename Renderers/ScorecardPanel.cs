@@ -50,7 +50,7 @@ namespace Renderers
             }
 
             int y=44;
-            int w = this.ClientRectangle.Width;
+            int width = this.ClientRectangle.Width;
 
             CreateHeadingPanel(key, reportOutput.ReportName);
 
@@ -63,7 +63,7 @@ namespace Renderers
                 scoreStrip.FilterLinkClicked += FilterClicked;
 
                 scoreStrip.Location = new Point(0, y);
-                scoreStrip.Width = w;
+                scoreStrip.Width = width;
                 scoreStrip.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                 Controls.Add(scoreStrip);
                 y += scoreStrip.Height;
