@@ -95,7 +95,7 @@ namespace Renderers
             labelReport.TabIndex = 1;
             labelReport.Text = "Report: " + reportName;
 
-            labelDate.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            labelDate.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             labelDate.AutoSize = true;
             labelDate.Location = new System.Drawing.Point(53, 4);
             labelDate.Name = "labelDate";
