@@ -165,8 +165,8 @@ namespace Renderers
         {
             this.OutputDirectory = textBoxOutputDirectory.Text;
             this.TemplateDocument = textBoxHTMLTemplate.Text;
-            bool? CreateSheets = this.checkBoxCreateTaskSheets.IsChecked;
-            this.CreateTaskSheets = (CreateSheets.HasValue && CreateSheets.Value);
+            bool? createSheets = this.checkBoxCreateTaskSheets.IsChecked;
+            this.CreateTaskSheets = (createSheets.HasValue && createSheets.Value);
             this.DialogResult = true;
         }
 
