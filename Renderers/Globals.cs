@@ -18,18 +18,18 @@ namespace Renderers
             {
                 if (log == null)
                 {
-                    string mcProgramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                    string mcCompanyFolder = mcProgramDataPath + "\\" + Organization;
+                    string applicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    string companyFolder = applicationDataPath + "\\" + Organization;
                     // create the new folder in program data path
-                    if (!Directory.Exists(mcCompanyFolder))
-                        Directory.CreateDirectory(mcCompanyFolder);
+                    if (!Directory.Exists(companyFolder))
+                        Directory.CreateDirectory(companyFolder);
 
-                    string mcFolder = mcCompanyFolder + "\\" + ApplicationTitle;
+                    string applicationFolder = companyFolder + "\\" + ApplicationTitle;
                     // create the new folder in program data path
-                    if (!Directory.Exists(mcFolder))
-                        Directory.CreateDirectory(mcFolder);
+                    if (!Directory.Exists(applicationFolder))
+                        Directory.CreateDirectory(applicationFolder);
 
-                    log = new SPAInternal.SPLog(mcFolder, "Renderers.log");
+                    log = new SPAInternal.SPLog(applicationFolder, "Renderers.log");
                 }
                 return log;
             }
