@@ -33,28 +33,28 @@ namespace SPAInternal
             {
                 color = System.Drawing.Color.Red;
                 double midpoint = crit.LeftValue;
-                double leftThreshold = crit.MiddleValue;
-                double rightThreshold = crit.EndValue;
-                double halfLeft = midpoint - leftThreshold;
-                double halfRight = midpoint + leftThreshold;
+                double greenMargin = crit.MiddleValue;
+                double yellowMargin = crit.EndValue;
+                double greenLow = midpoint - greenMargin;
+                double greenHigh = midpoint + greenMargin;
 
-                double minusLeftThreshold = halfLeft - rightThreshold;
-                double plusRightThreshold = halfRight + rightThreshold;
-                // > plus right (yellow), == midpoint +-.01 (green)
-                // < left threshold (yellow)
-                // < minusleftright (red)
-                // > plusrightright (red)
-                if (scoreValue >= halfLeft && scoreValue <= halfRight)
+                double yellowLow = greenLow - yellowMargin;
+                double yellowHigh = greenHigh + yellowMargin;
+                // > greenHigh (yellow), == midpoint +- greenMargin (green)
+                // < greenLow (yellow)
+                // < yellowLow (red)
+                // > yellowHigh (red)
+                if (scoreValue >= greenLow && scoreValue <= greenHigh)
                 {
                     color = System.Drawing.Color.Green;
                 }
 
-                if (scoreValue > halfRight && scoreValue <= plusRightThreshold)
+                if (scoreValue > greenHigh && scoreValue <= yellowHigh)
                 {
                     color = System.Drawing.Color.Yellow;
                 }
 
-                if (scoreValue < halfLeft && scoreValue >= minusLeftThreshold)
+                if (scoreValue < greenLow && scoreValue >= yellowLow)
                 {
                     color = System.Drawing.Color.Yellow;
                 }
