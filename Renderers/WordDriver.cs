@@ -507,37 +507,37 @@ namespace Renderers
             foreach (Microsoft.Office.Interop.Word.Field field in doc.Fields)
             {
                 //get a range from the found field code - the range contains the instruction
-                Microsoft.Office.Interop.Word.Range aRange = field.Code;
+                Microsoft.Office.Interop.Word.Range codeRange = field.Code;
 
                 //turn it into a usable string
-                string s = aRange.Text;
+                string code = codeRange.Text;
 
                 //create a dictionary to hold additional directives
                 Dictionary<string, string> directives = new Dictionary<string, string>();
 
                 //check for the magic field designation
-                if (s.StartsWith(" MERGEFIELD"))
+                if (code.StartsWith(" MERGEFIELD"))
                 {
                     //find the next slash
-                    int i = s.IndexOf("\\");
+                    int switchIndex = code.IndexOf("\\");
 
                     //determine the proper substring length
-                    int l = s.Length;
+                    int codeLength = code.Length;
 
                     //grab the substring for the proper evaluation
-                    string m = s.Substring(11, (i == -1 ? l : i) - 11);
+                    string fieldName = code.Substring(11, (switchIndex == -1 ? codeLength : switchIndex) - 11);
 
                     //trim any extra spaces
-                    m = m.Trim();
+                    fieldName = fieldName.Trim();
 
                     //remove any quotes
-                    m = m.Trim('"');
+                    fieldName = fieldName.Trim('"');
 
                     //force to lowercase for ease of compare when we evaluate
-                    m = m.ToLower();
+                    fieldName = fieldName.ToLower();
 
                     //branch based upon the value in the field
-                    switch (m)
+                    switch (fieldName)
                     {
                         case "scoringmatrix":
 
@@ -699,7 +699,7 @@ namespace Renderers
                             //this lets the style from the template remain intact
                             field.Select();
 
-                            string fieldResult = RendererCommon.GetSingleFieldText(m, InternalReportType.Matrix, reportOutput, key);
+                            string fieldResult = RendererCommon.GetSingleFieldText(fieldName, InternalReportType.Matrix, reportOutput, key);
 
                             app.Selection.TypeText(fieldResult);
                             break;
@@ -723,31 +723,31 @@ namespace Renderers
             foreach (Microsoft.Office.Interop.Word.Field field in doc.Fields)
             {
                 //get a range from the found field code - the range contains the instruction
-                Microsoft.Office.Interop.Word.Range aRange = field.Code;
+                Microsoft.Office.Interop.Word.Range codeRange = field.Code;
 
                 //turn it into a usable string
-                string s = aRange.Text;
+                string code = codeRange.Text;
 
                 //check for the magic field designation
-                if (s.StartsWith(" MERGEFIELD"))
+                if (code.StartsWith(" MERGEFIELD"))
                 {
                     //find the next slash
-                    int i = s.IndexOf("\\");
+                    int switchIndex = code.IndexOf("\\");
 
                     //determine the proper substring length
-                    int l = s.Length;
+                    int codeLength = code.Length;
 
                     //grab the substring for the proper evaluation
-                    string m = s.Substring(11, (i == -1 ? l : i) - 11);
+                    string fieldName = code.Substring(11, (switchIndex == -1 ? codeLength : switchIndex) - 11);
 
                     //trim any extra spaces
-                    m = m.Trim();
+                    fieldName = fieldName.Trim();
 
                     //remove any quotes
-                    m = m.Trim('"');
+                    fieldName = fieldName.Trim('"');
 
                     //branch based upon the lowercase value in the field
-                    switch (m.ToLower())
+                    switch (fieldName.ToLower())
                     {
                         case "scoringmatrix":
 
@@ -828,7 +828,7 @@ namespace Renderers
 
                         default:
                             field.Select();
-                            string fieldResult = RendererCommon.GetSingleFieldText(m, InternalReportType.Comparison, reportOutput, null);
+                            string fieldResult = RendererCommon.GetSingleFieldText(fieldName, InternalReportType.Comparison, reportOutput, null);
 
                             app.Selection.TypeText(fieldResult);
                             break;
@@ -858,31 +858,31 @@ namespace Renderers
             foreach (Microsoft.Office.Interop.Word.Field field in doc.Fields)
             {
                 //get a range from the found field code - the range contains the instruction
-                Microsoft.Office.Interop.Word.Range aRange = field.Code;
+                Microsoft.Office.Interop.Word.Range codeRange = field.Code;
 
                 //turn it into a usable string
-                string s = aRange.Text;
+                string code = codeRange.Text;
 
                 //check for the magic field designation
-                if (s.StartsWith(" MERGEFIELD"))
+                if (code.StartsWith(" MERGEFIELD"))
                 {
                     //find the next slash
-                    int i = s.IndexOf("\\");
+                    int switchIndex = code.IndexOf("\\");
 
                     //determine the proper substring length
-                    int l = s.Length;
+                    int codeLength = code.Length;
 
                     //grab the substring for the proper evaluation
-                    string m = s.Substring(11, (i == -1 ? l : i) - 11);
+                    string fieldName = code.Substring(11, (switchIndex == -1 ? codeLength : switchIndex) - 11);
 
                     //trim any extra spaces
-                    m = m.Trim();
+                    fieldName = fieldName.Trim();
 
                     //remove any quotes
-                    m = m.Trim('"');
+                    fieldName = fieldName.Trim('"');
 
                     //look for the split
-                    int split = m.IndexOf(":");
+                    int split = fieldName.IndexOf(":");
 
                     //if we have this then its in the format either:
                     //##Name## (done elsewhere) or
@@ -890,10 +890,10 @@ namespace Renderers
                     if (split != -1)
                     {
                         //grab the criteria match
-                        string name = m.Substring(0, split);
+                        string name = fieldName.Substring(0, split);
 
                         //grab the condition
-                        string condition = m.Substring(split + 1, m.Length - (split+1));
+                        string condition = fieldName.Substring(split + 1, fieldName.Length - (split+1));
 
                         //check our existing list to get the outupt and then call the output function
                         if (outputs.ContainsKey(name))
@@ -918,7 +918,7 @@ namespace Renderers
                         //we can process as going to the next code
                         bool isRowItem = false;
 
-                        switch (m.ToLower())
+                        switch (fieldName.ToLower())
                         {
                             case "name":
                             case "description":
@@ -958,22 +958,22 @@ namespace Renderers
                                     if (f.Code.Text.StartsWith(" MERGEFIELD"))
                                     {
                                         //find the next slash
-                                        int x = f.Code.Text.IndexOf("\\");
+                                        int cellSwitchIndex = f.Code.Text.IndexOf("\\");
 
                                         //determine the proper substring length
-                                        int y = f.Code.Text.Length;
+                                        int cellCodeLength = f.Code.Text.Length;
 
                                         //grab the substring for the proper evaluation
-                                        string z = f.Code.Text.Substring(11, (x == -1 ? y : x) - 11);
+                                        string cellFieldName = f.Code.Text.Substring(11, (cellSwitchIndex == -1 ? cellCodeLength : cellSwitchIndex) - 11);
 
                                         //trim any extra spaces
-                                        z = z.Trim();
+                                        cellFieldName = cellFieldName.Trim();
 
                                         //remove any quotes
-                                        z = z.Trim('"');
+                                        cellFieldName = cellFieldName.Trim('"');
 
                                         //add the name to the list
-                                        fieldNames.Add(z);
+                                        fieldNames.Add(cellFieldName);
                                     }
                                 }
 
@@ -1128,7 +1128,7 @@ namespace Renderers
                             field.Select();
 
                             //default report output item
-                            string fieldResult = RendererCommon.GetSingleFieldText(m, InternalReportType.Simple, reportOutput, key);
+                            string fieldResult = RendererCommon.GetSingleFieldText(fieldName, InternalReportType.Simple, reportOutput, key);
 
                             app.Selection.TypeText(fieldResult);
                         }
