@@ -410,21 +410,21 @@ namespace Renderers
                 app.Visible = true;
 
                 //needed bypass
-                object f = this.fileName;
+                object templateFile = this.fileName;
 
                 //add a new document, from the validated template - or error out
-                Microsoft.Office.Interop.Word.Document doc = app.Documents.Add(ref f,
+                Microsoft.Office.Interop.Word.Document doc = app.Documents.Add(ref templateFile,
                    ref this.missing, ref this.missing, ref this.missing);
 
                 //determine the file name
                 this.outputFileName = RendererCommon.GenerateUniqueFileName(this.fileName, this.outputDirectory, reportOutput.ReportName, ".doc");
 
-                object fileName = this.outputFileName;
+                object outputFile = this.outputFileName;
 
                 //only save as when an output directory is set
                 if (!String.IsNullOrEmpty(this.outputDirectory))
                 {
-                    doc.SaveAs(ref fileName, ref this.missing, ref this.missing, ref this.missing, ref this.missing,
+                    doc.SaveAs(ref outputFile, ref this.missing, ref this.missing, ref this.missing, ref this.missing,
                         ref this.missing, ref this.missing, ref this.missing, ref this.missing, ref this.missing,
                         ref this.missing, ref this.missing, ref this.missing, ref this.missing,
                         ref this.missing, ref this.missing);
@@ -1175,12 +1175,12 @@ namespace Renderers
                 }
 
                 //process the doc into an object reference
-                object o = outputDefinition.OutputFileName;
+                object outputFile = outputDefinition.OutputFileName;
 
                 try
                 {
                     //open the specific file
-                    this.app.Documents.Open(ref o, ref this.missing, ref this.otrue, ref this.ofalse, ref this.missing, ref this.missing,
+                    this.app.Documents.Open(ref outputFile, ref this.missing, ref this.otrue, ref this.ofalse, ref this.missing, ref this.missing,
                         ref this.missing, ref this.missing, ref this.missing, ref this.missing, ref this.missing, ref this.missing,
                         ref this.missing, ref this.missing, ref this.missing, ref this.missing);
 
