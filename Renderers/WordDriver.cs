@@ -653,28 +653,28 @@ namespace Renderers
                             if (tblSheets.Count > 0)
                             {
                                 //move to last page
-                                object unit = WdGoToDirection.wdGoToLast;
+                                object direction = WdGoToDirection.wdGoToLast;
 
                                 //define the go to object
-                                object obj = WdGoToItem.wdGoToPage;
+                                object goToItem = WdGoToItem.wdGoToPage;
 
                                 //move the cursor to the end of the document
-                                doc.GoTo(ref obj, ref unit, ref this.missing, ref this.missing);
+                                doc.GoTo(ref goToItem, ref direction, ref this.missing, ref this.missing);
 
                                 //define the break type
-                                object sectionBreakType = WdBreakType.wdPageBreak;
+                                object pageBreakType = WdBreakType.wdPageBreak;
 
                                 //and the unit
-                                object charUnit = WdUnits.wdStory;
+                                object storyUnit = WdUnits.wdStory;
 
                                 //move to the end of the document
-                                doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //add the page break
-                                doc.ActiveWindow.Selection.Range.InsertBreak(ref sectionBreakType);
+                                doc.ActiveWindow.Selection.Range.InsertBreak(ref pageBreakType);
 
                                 //move to the end of the line so as to go down the left hand side
-                                doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //loop all the same
                                 foreach (string fs in tblSheets.Keys)
@@ -683,13 +683,13 @@ namespace Renderers
                                     reportUtils.CreateWordTaskTable(doc, tblSheets[fs], fs, directives[fs]);
 
                                     //move to the end of the line so as to go down the left hand side
-                                    doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                    doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                     //add the page break
-                                    doc.ActiveWindow.Selection.Range.InsertBreak(ref sectionBreakType);
+                                    doc.ActiveWindow.Selection.Range.InsertBreak(ref pageBreakType);
 
                                     //move to the end of the line so as to go down the left hand side
-                                    doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                    doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
                                 }
                             }
                             break;
@@ -1081,28 +1081,28 @@ namespace Renderers
                             if(tblSheets.Count > 0)
                             {
                                 //move to last page
-                                object unit = WdGoToDirection.wdGoToLast;
+                                object direction = WdGoToDirection.wdGoToLast;
 
                                 //define the go to object
-                                object obj = WdGoToItem.wdGoToPage;
+                                object goToItem = WdGoToItem.wdGoToPage;
 
                                 //move the cursor to the end of the document
-                                doc.GoTo(ref obj, ref unit, ref this.missing, ref this.missing);
+                                doc.GoTo(ref goToItem, ref direction, ref this.missing, ref this.missing);
 				
                                 //define the break type
-                                object sectionBreakType = WdBreakType.wdPageBreak;
+                                object pageBreakType = WdBreakType.wdPageBreak;
 
                                 //and the unit
-                                object charUnit = WdUnits.wdStory;
+                                object storyUnit = WdUnits.wdStory;
 
                                 //move to the end of the document
-                                doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //add the page break
-                                doc.ActiveWindow.Selection.Range.InsertBreak(ref sectionBreakType);
+                                doc.ActiveWindow.Selection.Range.InsertBreak(ref pageBreakType);
 
                                 //move to the end of the line so as to go down the left hand side
-                                doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //loop all the same
                                 foreach (string fs in tblSheets.Keys)
@@ -1111,13 +1111,13 @@ namespace Renderers
                                     reportUtils.CreateWordTaskTable(doc, tblSheets[fs], fs, directives[fs]);
 
                                     //move to the end of the line so as to go down the left hand side
-                                    doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                    doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                     //add the page break
-                                    doc.ActiveWindow.Selection.Range.InsertBreak(ref sectionBreakType);
+                                    doc.ActiveWindow.Selection.Range.InsertBreak(ref pageBreakType);
 
                                     //move to the end of the line so as to go down the left hand side
-                                    doc.ActiveWindow.Selection.EndKey(ref charUnit, ref this.missing);
+                                    doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
                                 }
                             }
                         }
