@@ -357,7 +357,7 @@ namespace Renderers
         private bool ProcessReport(ReportOutput reportOutput, ExtractedTaskInformation key)
         {
             //error flag
-            bool ret = false;
+            bool failed = false;
 
             //try to process the output - we have to be sure and safely close the files
             //regardless of if it worked or not, otherwise Word will crash on the 2nd run
@@ -466,7 +466,7 @@ namespace Renderers
                 if (!fieldResult)
                 {
                     //set error flag
-                    ret = true;
+                    failed = true;
                 }
                 else
                 {
@@ -487,12 +487,12 @@ namespace Renderers
             }
             catch (Exception e)
             {
-                ret = true;
+                failed = true;
                 this.lastError = e.Message + Environment.NewLine + e.StackTrace;
             }
 
             //return the proper value
-            return !ret;
+            return !failed;
         }
 
         /// <summary>
