@@ -542,7 +542,7 @@ namespace Renderers
                         case "scoringmatrix":
 
                             //local counter for linking sheets
-                            int q = 1;
+                            int counter = 1;
 
                             //create a dictionary to hold all the table sheets per instance
                             Dictionary<string, List<TaskInformation>> tblSheets = new Dictionary<string, List<TaskInformation>>();
@@ -619,10 +619,10 @@ namespace Renderers
                                     if (intersectMatchedTasks.Count > 0 && createTaskSheet)
                                     {
                                         //modify the count by the table sheet counter
-                                        string tableSheet = "table" + q.ToString();
+                                        string tableSheet = "table" + counter.ToString();
 
                                         //increment
-                                        q++;
+                                        counter++;
 
                                         //set the cell text
                                         object text = colMatchedIds.Count.ToString();
@@ -677,10 +677,10 @@ namespace Renderers
                                 doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //loop all the same
-                                foreach (string fs in tblSheets.Keys)
+                                foreach (string tableSheet in tblSheets.Keys)
                                 {
                                     //create the actual table section
-                                    reportUtils.CreateWordTaskTable(doc, tblSheets[fs], fs, directives[fs]);
+                                    reportUtils.CreateWordTaskTable(doc, tblSheets[tableSheet], tableSheet, directives[tableSheet]);
 
                                     //move to the end of the line so as to go down the left hand side
                                     doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
@@ -1105,10 +1105,10 @@ namespace Renderers
                                 doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
 
                                 //loop all the same
-                                foreach (string fs in tblSheets.Keys)
+                                foreach (string tableSheet in tblSheets.Keys)
                                 {
                                     //create the actual table section
-                                    reportUtils.CreateWordTaskTable(doc, tblSheets[fs], fs, directives[fs]);
+                                    reportUtils.CreateWordTaskTable(doc, tblSheets[tableSheet], tableSheet, directives[tableSheet]);
 
                                     //move to the end of the line so as to go down the left hand side
                                     doc.ActiveWindow.Selection.EndKey(ref storyUnit, ref this.missing);
