@@ -637,7 +637,7 @@ namespace Renderers
                                         object address = tableSheet;
 
                                         //add the hyperlink
-                                        doc.Hyperlinks.Add((object)tbl.Rows[rowIndex].Cells[colIndex].Range, ref this.missing, ref address, ref this.missing, ref text, ref this.missing);
+                                        doc.Hyperlinks.Add(tbl.Rows[rowIndex].Cells[colIndex].Range, ref this.missing, ref address, ref this.missing, ref text, ref this.missing);
                                     }
                                     else
                                     {
@@ -1054,7 +1054,7 @@ namespace Renderers
                                             object address = tableSheet;
 
                                             //add the hyperlink
-                                            doc.Hyperlinks.Add((object)cell.Range, ref this.missing, ref address, ref this.missing, ref text, ref this.missing);
+                                            doc.Hyperlinks.Add(cell.Range, ref this.missing, ref address, ref this.missing, ref text, ref this.missing);
                                         }
                                         else
                                         {
