@@ -1228,24 +1228,24 @@ namespace Renderers
         private string GetDefaultTemplate(string reportId)
         {
             //check to see if the file name or directory is missing / defaulted
-            string t = "";
+            string templatePath = "";
 
             //set the new locatio if we got one
             if (reportId == ReportTypeIds.SimpleListId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Word", "Simple-List-Report-Template-Style-1.dot");
+                templatePath = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Simple List", "Word", "Simple-List-Report-Template-Style-1.dot");
             }
             else if (reportId == ReportTypeIds.MatrixId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Matrix", "Word", "Matrix-Report-Template-Style-1.dot");
+                templatePath = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Matrix", "Word", "Matrix-Report-Template-Style-1.dot");
             }
             else if (reportId == ReportTypeIds.ComparisonId)
             {
-                t = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Comparison", "Word", "Comparison-Report-Template-Style-1.dot");
+                templatePath = Path.Combine(Win32Helper.GetSPALocation(), "Templates", "Comparison", "Word", "Comparison-Report-Template-Style-1.dot");
             }
 
             //return
-            return t;
+            return templatePath;
         }
         #endregion
     }
