@@ -165,7 +165,7 @@ namespace Renderers
                 return false;
             }
 
-            bool anyFailures = true;
+            bool succeeded = true;
 
             if (!OfficeUtils.IsPowerPointInstalled())
             {
@@ -226,10 +226,10 @@ namespace Renderers
             catch (Exception ex)
             {
                 lastError = ex.Message + System.Environment.NewLine + ex.StackTrace;
-                anyFailures = false;
+                succeeded = false;
             }
 
-            return anyFailures;
+            return succeeded;
         }
 
         private bool ProcessReport(ReportOutput reportOutput, ExtractedTaskInformation key)
@@ -833,7 +833,7 @@ namespace Renderers
 
         public bool DoOutputFile(OutputDefinition outputDefinition)
         {
-            bool anyFailures = true;
+            bool succeeded = true;
             if (!File.Exists(outputDefinition.OutputFileName))
             {
                 lastError = RendererCommon.ReturnOutputFileNotFoundError(outputDefinition.OutputFileName);
@@ -853,7 +853,7 @@ namespace Renderers
             {
                 presentation.NewWindow();
             }
-            return anyFailures;
+            return succeeded;
         }
 
         public bool HasDefaultSettings
