@@ -260,11 +260,11 @@ namespace Renderers
                 PPT.Presentation presentation = app.Presentations.Open(fileName, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
 
                 outputFileName = RendererCommon.GenerateUniqueFileName(fileName, outputDirectory, reportOutput.ReportName, Path.GetExtension(fileName));
-                bool saveFinalOutpu = true;
+                bool saveFinalOutput = true;
 
                 if (string.IsNullOrEmpty(outputDirectory))
                 {
-                    saveFinalOutpu = false;
+                    saveFinalOutput = false;
                 }
 
                 Globals.Log.WriteLogLine(LogType.Info, "Final Output File: " + outputFileName);
@@ -311,7 +311,7 @@ namespace Renderers
                             return false;
                         }
                 }
-                if (saveFinalOutpu)
+                if (saveFinalOutput)
                 {
                     presentation.SaveAs(outputFileName,
                             Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsPresentation,
