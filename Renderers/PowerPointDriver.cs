@@ -613,7 +613,7 @@ namespace Renderers
         private int GetRowOverFlowIndex(PPT.Shape shape, PPT.Presentation presentation)
         {
             int rowOverFlowIndex = 0;
-            float shapeHeight = presentation.PageSetup.SlideHeight;
+            float slideHeight = presentation.PageSetup.SlideHeight;
             float runningHeight = shape.Top;
        
             rowOverFlowIndex = 1;
@@ -621,7 +621,7 @@ namespace Renderers
             //set an overflow index
             for (rowOverFlowIndex = 1; rowOverFlowIndex < shape.Table.Rows.Count; rowOverFlowIndex++)
             {
-                if (runningHeight + shape.Table.Rows[rowOverFlowIndex].Height > shapeHeight)
+                if (runningHeight + shape.Table.Rows[rowOverFlowIndex].Height > slideHeight)
                 {
                     overFlow = true;
                     break;
