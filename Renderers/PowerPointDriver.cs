@@ -771,7 +771,7 @@ namespace Renderers
                             return;
                         }
                         int firstRowIndex = 1;
-                        bool keepWalking = false;
+                        bool rowFound = false;
 
                         foreach (PPT.Row row in shape.Table.Rows)
                         {
@@ -781,17 +781,17 @@ namespace Renderers
                                     cell.Shape.TextFrame.HasText == Microsoft.Office.Core.MsoTriState.msoTrue &&
                                     cell.Shape.TextFrame.TextRange.Text == textRange.Text)
                                 {
-                                    keepWalking = true;
+                                    rowFound = true;
                                     break;
                                 }
                             }
-                            if (!keepWalking)
+                            if (!rowFound)
                             {
                                 firstRowIndex++;
                             }
                         }
 
-                        if (!keepWalking)
+                        if (!rowFound)
                         {
                             return;
                         }
