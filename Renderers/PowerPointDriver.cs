@@ -604,7 +604,7 @@ namespace Renderers
                 }
             }
 			catch(Exception ex){
-                lastError = ex.Message + System.Environment.NewLine + ex.StackTrace;;
+                lastError = ex.Message + System.Environment.NewLine + ex.StackTrace;
                 return false;
             }
             return true;
