@@ -418,7 +418,7 @@ namespace Renderers
                                                 PPT.Table scoreMatrix = shape.Table;
                                                 tablesToSplit.Add(shape);
                                                 var criteria = reportOutput.OutputItems.Where(p => p.ColumnNumber > 0).OrderBy(p => p.ColumnNumber).ToList();
-                                                var docs = reportOutput.OutputItems.Where(p => p.RowNumber > 0).OrderBy(p => p.RowNumber).ToList();
+                                                var rowItems = reportOutput.OutputItems.Where(p => p.RowNumber > 0).OrderBy(p => p.RowNumber).ToList();
                                                 cell.Shape.TextFrame.TextRange.Text = "";
                                                 foreach (var c in criteria)
                                                 {
@@ -426,17 +426,17 @@ namespace Renderers
                                                     column.Cells[1].Shape.TextFrame.TextRange.Text = c.Criteria.Name; 
                                                 }
 
-                                                foreach (var d in docs)
+                                                foreach (var rowItem in rowItems)
                                                 {
                                                     int i = 1;
-                                                    Microsoft.Office.Interop.PowerPoint.Row row1 = scoreMatrix.Rows.Add();
-                                                    row1.Cells[1].Shape.TextFrame.TextRange.Text = d.Criteria.Name;
+                                                    Microsoft.Office.Interop.PowerPoint.Row matrixRow = scoreMatrix.Rows.Add();
+                                                    matrixRow.Cells[1].Shape.TextFrame.TextRange.Text = rowItem.Criteria.Name;
 
                                                     foreach (var col in criteria)
                                                     {
                                                         i++;
-                                                        var set = d.Score[key].MatchedIds;
-                                                        row1.Cells[i].Shape.TextFrame.TextRange.Text = set.Where(v=> col.Score[key].MatchedIds.Contains(v)).ToList().Count.ToString();
+                                                        var set = rowItem.Score[key].MatchedIds;
+                                                        matrixRow.Cells[i].Shape.TextFrame.TextRange.Text = set.Where(v=> col.Score[key].MatchedIds.Contains(v)).ToList().Count.ToString();
                                                     }
                                                 }
 
@@ -516,8 +516,8 @@ namespace Renderers
                                                 foreach(var outputItem in reportOutput.OutputItems)
                                                 {
                                                     int i = 1;
-                                                    Microsoft.Office.Interop.PowerPoint.Row row1 = scoreMatrix.Rows.Add();
-                                                    row1.Cells[1].Shape.TextFrame.TextRange.Text = outputItem.Criteria.Name;
+                                                    Microsoft.Office.Interop.PowerPoint.Row matrixRow = scoreMatrix.Rows.Add();
+                                                    matrixRow.Cells[1].Shape.TextFrame.TextRange.Text = outputItem.Criteria.Name;
                                                     i++;
 
                                                     foreach(var key in keys)
@@ -527,7 +527,7 @@ namespace Renderers
                                                         {
                                                             if (score.CriteriaId == outputItem.Criteria.FilterId)
                                                             {
-                                                                row1.Cells[i].Shape.TextFrame.TextRange.Text = score.Raw.ToString("f1");
+                                                                matrixRow.Cells[i].Shape.TextFrame.TextRange.Text = score.Raw.ToString("f1");
                                                                 i++;
                                                             }
                                                         }
