@@ -756,8 +756,8 @@ namespace Renderers
                                 return;
 
                             processedTables.Add(shape.Table, shape.Table);
-                            foreach (PPT.Row row1 in shape.Table.Rows)
-                                foreach (PPT.Cell cell in row1.Cells)
+                            foreach (PPT.Row row in shape.Table.Rows)
+                                foreach (PPT.Cell cell in row.Cells)
                                     if (cell.Shape.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue)
                                         if (cell.Shape.TextFrame.TextRange.Text != null &&
                                             cell.Shape.TextFrame.TextRange.Text.StartsWith("{") &&
