@@ -504,8 +504,8 @@ namespace Renderers
                                                 cell.Shape.TextFrame.TextRange.Text = "";
 
                                                 List<ExtractedTaskInformation> keys = new List<ExtractedTaskInformation>();
-                                                foreach (ExtractedTaskInformation key1 in reportOutput.OutputItems[0].FullScoresByProject.Keys)
-                                                    keys.Add(key1);
+                                                foreach (ExtractedTaskInformation key in reportOutput.OutputItems[0].FullScoresByProject.Keys)
+                                                    keys.Add(key);
 
                                                 foreach (var key in keys)
                                                 {
