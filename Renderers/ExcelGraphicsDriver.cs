@@ -176,14 +176,14 @@ namespace Renderers
             if (reportOutput.ReportTypeId != ReportTypeIds.ComparisonId)
             {
                 // Foreach project do an individual file output
-                foreach (ExtractedTaskInformation projectFileName in reportOutput.ProjectKeys)
+                foreach (ExtractedTaskInformation key in reportOutput.ProjectKeys)
                 {
-                    if (!ProcessReport(reportOutput, projectFileName))
+                    if (!ProcessReport(reportOutput, key))
                     {
                         return false;
                     }
                     finalReportInformation.FileName = outputFileName;
-                    FinalOutputs.Add(new OutputDefinition { HasOutputFile = true, InputName = projectFileName.FileName, DisplayName = System.IO.Path.GetFileNameWithoutExtension(projectFileName.FileName), HasOutputDisplay = false, OutputFileName = outputFileName });
+                    FinalOutputs.Add(new OutputDefinition { HasOutputFile = true, InputName = key.FileName, DisplayName = System.IO.Path.GetFileNameWithoutExtension(key.FileName), HasOutputDisplay = false, OutputFileName = outputFileName });
                 }
             }
             else
