@@ -644,14 +644,14 @@ namespace Renderers
                             int index = str.IndexOf(":");
                             if (index > -1)
                             {
-                                string key1 = str.Substring(0, index).Trim(charsToTrim);
-                                string key2 = str.Substring(index + 1, str.Length - index - 1).Trim(charsToTrim);
+                                string criterion = str.Substring(0, index).Trim(charsToTrim);
+                                string field = str.Substring(index + 1, str.Length - index - 1).Trim(charsToTrim);
 
                                 // Paste the value
-                                if (outputCriteria.ContainsKey(key1))
+                                if (outputCriteria.ContainsKey(criterion))
                                 {
-                                    ReportOutputItem outputItem = outputCriteria[key1];
-                                    range.Value2 = RendererCommon.GetFieldText(key2.ToLower(), InternalReportType.SimpleList, outputItem, key);
+                                    ReportOutputItem outputItem = outputCriteria[criterion];
+                                    range.Value2 = RendererCommon.GetFieldText(field.ToLower(), InternalReportType.SimpleList, outputItem, key);
                                 }
                             }
                             else
@@ -745,8 +745,8 @@ namespace Renderers
                                 else
                                 {
                                     // Paste the value
-                                    string key2 = str.Substring(index + 1, str.Length - index - 1).Trim(charsToTrim);
-                                    range.Value2 = RendererCommon.GetSingleFieldText(key2.ToLower(), InternalReportType.SimpleList, null, key);
+                                    string field = str.Substring(index + 1, str.Length - index - 1).Trim(charsToTrim);
+                                    range.Value2 = RendererCommon.GetSingleFieldText(field.ToLower(), InternalReportType.SimpleList, null, key);
                                 }
                             }
                         }
