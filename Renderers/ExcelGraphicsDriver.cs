@@ -818,7 +818,7 @@ namespace Renderers
                 fOpen = true;
             }
 
-            bool fError = true;
+            bool fSuccess = true;
             if (!fOpen)
             {
                 // Open the workbook
@@ -826,13 +826,13 @@ namespace Renderers
                 if (!String.IsNullOrEmpty(SPAInternal.ExcelUtils.LastError))
                 {
                     lastError = SPAInternal.ExcelUtils.LastError;
-                    fError = false;
+                    fSuccess = false;
                     fContinue = false;
                 }
             }
 
             // Force Excel to be in the foreground after the report is done
-            if (fError)
+            if (fSuccess)
             {
                 app.Visible = true;
                 SPAInternal.OfficeUtils.ForceExcelToForeground(app);
