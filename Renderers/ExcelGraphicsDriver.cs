@@ -402,7 +402,7 @@ namespace Renderers
                 var charsToTrim = new char[] { '{', '}' };
                 // Find the x and y axis' tage in the 
                 int tagStartingX = -1, tagStartingY = -1;
-                int x = -1, y = -1;
+                int yAxisX = -1, yAxisY = -1;
 
 
                 foreach (Range range in worksheet.UsedRange)
@@ -421,8 +421,8 @@ namespace Renderers
                             }
                             if (str.ToLower() == "y-axis")
                             {
-                                x = range.Column;
-                                y = range.Row;
+                                yAxisX = range.Column;
+                                yAxisY = range.Row;
                             }
                             // Now check to see if we have a tag we know about
                             if (RendererCommon.IsKnownField(str.ToLower()))
@@ -431,14 +431,14 @@ namespace Renderers
                                 range.Value2 = RendererCommon.GetSingleFieldText(str.ToLower(), InternalReportType.Matrix, reportOutput, key);
                             }
                         }
-                        if (tagStartingY > -1 && tagStartingX > -1 && x > -1 && y > -1)
+                        if (tagStartingY > -1 && tagStartingX > -1 && yAxisX > -1 && yAxisY > -1)
                         {
                             break;
                         }
                     }
 
                 }
-                if (tagStartingY == -1 || tagStartingX == -1 || x == -1 || y == -1)
+                if (tagStartingY == -1 || tagStartingX == -1 || yAxisX == -1 || yAxisY == -1)
                 {
                     lastError = "For a matrix report the starting x and y axis must be defined.  The proper tags that must exist are {x-axis} and {y-axis}.";
                     return false;
@@ -459,7 +459,7 @@ namespace Renderers
                 currentY++;
                 foreach (ReportOutputItem rowOutputItem in rowOutputItems)
                 {
-                    currentX = x;
+                    currentX = yAxisX;
                     Range cell = worksheet.Cells[currentY, currentX] as Range;
                     cell.Value2 = rowOutputItem.Criteria.Name;
                     cell.Font.Bold = true;
@@ -509,7 +509,7 @@ namespace Renderers
                 var charsToTrim = new char[] { '{', '}' };
                 // Find the x and y axis' tage in the 
                 int tagStartingX = -1, tagStartingY = -1;
-                int x = -1, y = -1;
+                int yAxisX = -1, yAxisY = -1;
 
 
                 foreach (Range range in worksheet.UsedRange)
@@ -528,8 +528,8 @@ namespace Renderers
                             }
                             if (str == "y-axis")
                             {
-                                x = range.Column;
-                                y = range.Row;
+                                yAxisX = range.Column;
+                                yAxisY = range.Row;
                             }
                             // Now check to see if we have a tag we know about
                             if (RendererCommon.IsKnownField(str))
@@ -538,14 +538,14 @@ namespace Renderers
                                 range.Value2 = RendererCommon.GetSingleFieldText(str.ToLower(), InternalReportType.Comparison, reportOutput, null);
                             }
                         }
-                        if (tagStartingX > -1 && tagStartingY > -1 && x > -1 && y > -1)
+                        if (tagStartingX > -1 && tagStartingY > -1 && yAxisX > -1 && yAxisY > -1)
                         {
                             break;
                         }
                     }
 
                 }
-                if (tagStartingX == -1 || tagStartingY == -1 || x == -1 || y == -1)
+                if (tagStartingX == -1 || tagStartingY == -1 || yAxisX == -1 || yAxisY == -1)
                 {
                     lastError = "For a comparison report the starting x and y axis must be defined.  The proper tags that must exist are {x-axis} and {y-axis}.";
                     return false;
@@ -576,7 +576,7 @@ namespace Renderers
 
                 foreach (ReportOutputItem outputItem in reportOutput.OutputItems)
                 {
-                    currentX = x;
+                    currentX = yAxisX;
                     Range cell = worksheet.Cells[currentY, currentX] as Range;
                     cell.Value2 = outputItem.Criteria.Name;
                     cell.Font.Bold = true;
