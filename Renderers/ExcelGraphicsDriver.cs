@@ -707,8 +707,8 @@ namespace Renderers
                                                 {
                                                     startCol = header.Column;
                                                 }
-                                                string str2 = fName.Trim(charsToTrim);
-                                                fieldList.Add(str2);
+                                                string fieldName = fName.Trim(charsToTrim);
+                                                fieldList.Add(fieldName);
                                             }
                                         }
                                     }
