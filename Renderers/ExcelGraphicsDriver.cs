@@ -843,13 +843,13 @@ namespace Renderers
         public bool HasDefaultSettings { get { return true; } }
         public Dictionary<string, string> GetDefaultSettings(string reportId)
         {
-            var d = new Dictionary<string, string>();
-            d.Add("TemplateFile", GetDefaultTemplate(reportId));
-            d.Add("OutputDirectory", SPAInternal.Win32Helper.GetSPADocumentOutputLocation());
-            d.Add("SheetName", "Sheet1");
-            d.Add("CreateTaskSheets", "True");
+            var settings = new Dictionary<string, string>();
+            settings.Add("TemplateFile", GetDefaultTemplate(reportId));
+            settings.Add("OutputDirectory", SPAInternal.Win32Helper.GetSPADocumentOutputLocation());
+            settings.Add("SheetName", "Sheet1");
+            settings.Add("CreateTaskSheets", "True");
 
-            return d;
+            return settings;
         }
 
         private string GetDefaultTemplate(string reportId)
