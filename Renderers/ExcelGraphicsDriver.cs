@@ -563,8 +563,7 @@ namespace Renderers
                 foreach (ExtractedTaskInformation key in reportOutput.OutputItems[0].FullScoresByProject.Keys)
                 {
                     // Get the file name of the project for the column heading
-                    string fileName = key.FileName;
-                    string displayFileName = System.IO.Path.GetFileName(fileName);
+                    string displayFileName = System.IO.Path.GetFileName(key.FileName);
 
                     Range cell = worksheet.Cells[currentY, currentX] as Range;
                     cell.Value2 = displayFileName;
