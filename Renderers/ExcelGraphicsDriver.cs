@@ -325,13 +325,13 @@ namespace Renderers
                         {
                             app.Save(outputFileName);
                         }
-                        Microsoft.Office.Interop.Excel.Worksheet lastSheet = app.ActiveWorkbook.Sheets[sheetName] as Worksheet;
+                        Microsoft.Office.Interop.Excel.Worksheet reportSheet = app.ActiveWorkbook.Sheets[sheetName] as Worksheet;
                         string uniqueSheetName = SPAInternal.ReportUtils.GetUniqueTaskSheetName(app.ActiveWorkbook, "Main");
-                        lastSheet.Name = uniqueSheetName;
+                        reportSheet.Name = uniqueSheetName;
 
-                        if (lastSheet != null)
+                        if (reportSheet != null)
                         {
-                            lastSheet.Select(missing);
+                            reportSheet.Select(missing);
                         }
 
                         app = null;
