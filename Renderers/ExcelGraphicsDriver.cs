@@ -171,7 +171,7 @@ namespace Renderers
         /// <returns></returns>
         public bool RenderOutput(ReportOutput reportOutput, FinalReportOutputInformation finalReportInformation)
         {
-            Globals.Log.WriteLogLine(LogType.Detailed, "Entering RenderOutput for ExcelGraphicsDriver");
+            Globals.Log.WriteLogLine(LogType.Verbose, "Entering RenderOutput for ExcelGraphicsDriver");
             // If this was a comparison then output one file for all of the projects
             if (reportOutput.ReportTypeId != ReportTypeIds.ComparisonId)
             {
@@ -253,7 +253,7 @@ namespace Renderers
                         fileName = System.IO.Path.GetFullPath(fileName);
                         app.Visible = true;
 
-                        Globals.Log.WriteLogLine(LogType.Detailed, "Opening template file: " + fileName);
+                        Globals.Log.WriteLogLine(LogType.Verbose, "Opening template file: " + fileName);
                         ReportUtils ru = new ReportUtils();
                         Microsoft.Office.Interop.Excel.Workbook workBook = ru.OpenWorkbook(app, fileName);
                         if (workBook == null && !String.IsNullOrEmpty(ru.LastError))
@@ -267,16 +267,16 @@ namespace Renderers
                         if (!String.IsNullOrEmpty(outputDirectory))
                         {
                             SPAInternal.ExcelUtils.TrySaveCopyAs(app.ActiveWorkbook, outputFileName);
-                            Globals.Log.WriteLogLine(LogType.Detailed, "Saving a copy as: " + outputFileName);
+                            Globals.Log.WriteLogLine(LogType.Verbose, "Saving a copy as: " + outputFileName);
 
                             if (workBook != null)
                             {
-                                Globals.Log.WriteLogLine(LogType.Detailed, "Closing the template workbook: " + workBook.Name);
+                                Globals.Log.WriteLogLine(LogType.Verbose, "Closing the template workbook: " + workBook.Name);
                                 SPAInternal.ExcelUtils.TryCloseWorkbook(workBook, false);
                             }
 
                             // Open up the new file name
-                            Globals.Log.WriteLogLine(LogType.Detailed, "Trying to open final output workbook: " + outputFileName);
+                            Globals.Log.WriteLogLine(LogType.Verbose, "Trying to open final output workbook: " + outputFileName);
                             SPAInternal.ExcelUtils.TryOpenWorkbook(app, outputFileName);
                         }
 

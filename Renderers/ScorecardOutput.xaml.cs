@@ -52,7 +52,7 @@ namespace Renderers
 
         public void AddScorecard(SPACommon.Objects.ReportOutput reportOutput, SPACommon.Objects.ExtractedTaskInformation key)
         {
-            SPAInternal.Globals.Log.WriteLogLine(SPAInternal.LogType.LogInfo, "AddScorecard: " + key);
+            SPAInternal.Globals.Log.WriteLogLine(SPAInternal.LogType.Info, "AddScorecard: " + key);
             ScorecardUserControl scorecardControl = new ScorecardUserControl();
             scorecardControl.ScorecardPanel.RenderScorecard(reportOutput, key);
             scorecardControl.ScorecardPanel.FilterLinkClicked += FilterClicked;
@@ -423,8 +423,8 @@ namespace Renderers
                 catch (COMException exc)
                 {
                     System.Windows.MessageBox.Show("Unable to launch PowerPoint.");
-                    Globals.Log.WriteLogLine(SPAInternal.LogType.LogDebug, exc.Message);
-                    Globals.Log.WriteLogLine(SPAInternal.LogType.LogDebug, exc.StackTrace);
+                    Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, exc.Message);
+                    Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, exc.StackTrace);
                 }
                 finally
                 {
@@ -506,8 +506,8 @@ namespace Renderers
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("Error exporting to PowerPoint: " + ex.Message);
-                Globals.Log.WriteLogLine(SPAInternal.LogType.LogDebug, ex.Message);
-                Globals.Log.WriteLogLine(SPAInternal.LogType.LogDebug, ex.StackTrace);
+                Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, ex.Message);
+                Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, ex.StackTrace);
             }
         }
     }

@@ -6,12 +6,6 @@ namespace SPAInternal
 		Info,
 		Warning,
 		Error,
-		Off,
-		Trace = Verbose,
-		Detailed = Verbose,
-		LogDebug = Verbose,
-		FILE = Verbose,
-		LogInfo = Info,
-		ERROR = Error
+		Off
 	}
 }

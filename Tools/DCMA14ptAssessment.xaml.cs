@@ -67,7 +67,7 @@ namespace SPA.Tools
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            log = new SPLog(appDataFolder, "14pt.log", LogType.FILE);
+            log = new SPLog(appDataFolder, "14pt.log", LogType.Verbose);
 
             if (app == null)
             {
@@ -994,9 +994,9 @@ namespace SPA.Tools
             }
             catch (Exception ex)
             {
-                log.WriteLogLine(LogType.ERROR, "Exception in ButtonHelp_Click");
-                log.WriteLogLine(LogType.ERROR, ex.Message);
-                log.WriteLogLine(LogType.ERROR, ex.StackTrace);
+                log.WriteLogLine(LogType.Error, "Exception in ButtonHelp_Click");
+                log.WriteLogLine(LogType.Error, ex.Message);
+                log.WriteLogLine(LogType.Error, ex.StackTrace);
             }
         }
 

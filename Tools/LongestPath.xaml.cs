@@ -70,7 +70,7 @@ namespace SPA.Tools
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-            log = new SPAInternal.SPLog(Path.Combine(settings.ApplicationFolder, "cp.log"), LogType.Trace);
+            log = new SPAInternal.SPLog(Path.Combine(settings.ApplicationFolder, "cp.log"), LogType.Verbose);
             if (app == null)
             {
                 var util = new PCUtil();
@@ -204,7 +204,7 @@ namespace SPA.Tools
             if (this.backgroundWorkerCriticalPathCalculation.IsBusy && !this.backgroundWorkerCriticalPathCalculation.CancellationPending && !cancelling)
             {
                 cancelling = true;
-                Globals.Log.WriteLogLine(LogType.Trace, "Cancel clicked during LongestPath calculation");
+                Globals.Log.WriteLogLine(LogType.Verbose, "Cancel clicked during LongestPath calculation");
                 this.backgroundWorkerCriticalPathCalculation.StopImmediately();
                 
             }
@@ -229,7 +229,7 @@ namespace SPA.Tools
             this.backgroundWorkerCriticalPathCalculation.DoWork += new DoWorkEventHandler(this.backgroundWorkerCriticalPathCalculation_DoWork);
             this.backgroundWorkerCriticalPathCalculation.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorkerCriticalPathCalculation_RunWorkerCompleted);
             this.backgroundWorkerCriticalPathCalculation.ProgressChanged += new ProgressChangedEventHandler(this.backgroundWorkerCriticalPathCalculation_ProgressChanged);
-            Globals.Log.WriteLogLine(LogType.Trace, "Initializing Worker threads");
+            Globals.Log.WriteLogLine(LogType.Verbose, "Initializing Worker threads");
 
 			if ((fromProjectToolbar == true) && (haveActiveTask == true))
 			{
