@@ -5,10 +5,6 @@ namespace SPAInternal
 		NotIdentified,
 		FlagField,
 		TextField,
-		Filter,
-		NoMapping = NotIdentified,
-		UseCustomFlagField = FlagField,
-		UseCustomField = TextField,
-		UseFilter = Filter
+		Filter
 	}
 }

@@ -214,23 +214,23 @@ namespace SPA.Tools
 
         private MappingRelationship GetRelationshipMapping()
         {
-            MappingRelationship relMapping = MappingRelationship.NoMapping;
+            MappingRelationship relMapping = MappingRelationship.NotIdentified;
 
             if (radioButtonLOENotIdentified.IsChecked == true)
             {
-                relMapping = MappingRelationship.NoMapping;
+                relMapping = MappingRelationship.NotIdentified;
             }
             if (radioButtonLOEFilter.IsChecked == true)
             {
-                relMapping = MappingRelationship.UseFilter;
+                relMapping = MappingRelationship.Filter;
             }
             if (radioButtonLOECustomFlag.IsChecked == true)
             {
-                relMapping = MappingRelationship.UseCustomFlagField;
+                relMapping = MappingRelationship.FlagField;
             }
             if (radioButtonLOECustomTextField.IsChecked == true)
             {
-                relMapping = MappingRelationship.UseCustomField;
+                relMapping = MappingRelationship.TextField;
             }
 
             return relMapping;

@@ -279,13 +279,13 @@ namespace SPA.Tools.dcma
             string error = "";
             switch (settings.LOEMappingRelationship)
             {
-                case MappingRelationship.UseCustomFlagField:
-                case MappingRelationship.UseCustomField:
+                case MappingRelationship.FlagField:
+                case MappingRelationship.TextField:
                     filterName = "SPA: Level of Effort";
-                    string value = (settings.LOEMappingRelationship == MappingRelationship.UseCustomFlagField) ? "Yes" : settings.LOEFieldValue;
+                    string value = (settings.LOEMappingRelationship == MappingRelationship.FlagField) ? "Yes" : settings.LOEFieldValue;
                     error = ProjectUtils.TryFilterEdit(app, filterName, true, true, true, false, "", settings.LOEFieldName, "", "equals", value, "And", false, false);
                     break;
-                case MappingRelationship.UseFilter:
+                case MappingRelationship.Filter:
                     break;
                 default:
                     return true;

@@ -106,9 +106,9 @@ namespace SPA.Tests
                 ProjectFileName = DataFile("ToolsDCMA.xml"),
                 ApplicationFolder = Path.GetTempPath(),
                 LOEMappingRelationship = loe,
-                LOEFieldName = loe == MappingRelationship.UseFilter ? "" : loeName,
+                LOEFieldName = loe == MappingRelationship.Filter ? "" : loeName,
                 LOEFieldValue = "",
-                LOEFilterName = loe == MappingRelationship.UseFilter ? loeName : "",
+                LOEFilterName = loe == MappingRelationship.Filter ? loeName : "",
                 PlanningPeriod = DetailPlanningPeriod.NoPlanningPeriod,
                 DetailPeriodEndDate = DateTime.MaxValue
             };
@@ -117,7 +117,7 @@ namespace SPA.Tests
         [Fact]
         public void DCMA_FlagsTheTasksOfEachMetric()
         {
-            DCMASettings settings = Settings(MappingRelationship.UseCustomFlagField, "Flag1");
+            DCMASettings settings = Settings(MappingRelationship.FlagField, "Flag1");
             DCMATool tool = null;
             Assert.True((bool)RunWorker(worker =>
             {
@@ -166,7 +166,7 @@ namespace SPA.Tests
         public void DCMA_LeavesOutLOEAndTasksAfterThePlanningPeriod()
         {
             // LOE not identified: the management task counts (no logic, no resources, 100 days)
-            var tool = new DCMATool(null, Settings(MappingRelationship.NoMapping, ""), null);
+            var tool = new DCMATool(null, Settings(MappingRelationship.NotIdentified, ""), null);
             Assert.True(tool.calculate());
             Assert.Equal(10, tool.numTotalTasks());
             Assert.Equal(new[] { 6, 7, 10 }, Uids(tool.MissingLogicTasks));
@@ -174,12 +174,12 @@ namespace SPA.Tests
 
             // LOE by a filter
             OpenProject("ToolsDCMA.xml").FilterEdit("Tools LOE", true, true, true, false, "", "Name", "", "contains", "Management", "And", false, false);
-            tool = new DCMATool(null, Settings(MappingRelationship.UseFilter, "Tools LOE"), null);
+            tool = new DCMATool(null, Settings(MappingRelationship.Filter, "Tools LOE"), null);
             Assert.True(tool.calculate());
             Assert.Equal(9, tool.numTotalTasks());
 
             // detail planning period up to 1 Mar: Review (28 Mar) and Deploy (1 Apr) are left out, Document now finishes last
-            DCMASettings settings = Settings(MappingRelationship.UseCustomFlagField, "Flag1");
+            DCMASettings settings = Settings(MappingRelationship.FlagField, "Flag1");
             settings.PlanningPeriod = DetailPlanningPeriod.CustomDateRange;
             settings.DetailPeriodEndDate = new DateTime(2024, 3, 1);
             tool = new DCMATool(null, settings, null);
