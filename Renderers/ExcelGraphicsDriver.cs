@@ -297,7 +297,7 @@ namespace Renderers
                                 case InternalReportType.Matrix:
                                     processComplete = ProcessMatrixReport(app, reportOutput, key);
                                     break;
-                                case InternalReportType.SimpleList:
+                                case InternalReportType.Simple:
                                     processComplete = ProcessSimpleReport(app, outputCriteria, reportOutput, key);
                                     break;
                                 case InternalReportType.Comparison:
@@ -650,7 +650,7 @@ namespace Renderers
                                 if (outputCriteria.ContainsKey(criterion))
                                 {
                                     ReportOutputItem outputItem = outputCriteria[criterion];
-                                    range.Value2 = RendererCommon.GetFieldText(field.ToLower(), InternalReportType.SimpleList, outputItem, key);
+                                    range.Value2 = RendererCommon.GetFieldText(field.ToLower(), InternalReportType.Simple, outputItem, key);
                                 }
                             }
                             else
@@ -718,7 +718,7 @@ namespace Renderers
                                         foreach (string fieldName in fieldList)
                                         {
                                             Range cell = insertHere.Cells[1, runningCol] as Range;
-                                            string fieldValue = RendererCommon.GetFieldText(fieldName, InternalReportType.SimpleList, outputItem, key);
+                                            string fieldValue = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, outputItem, key);
                                             cell.Value2 = fieldValue;
                                             if (createTaskSheet == true && fieldName == "Name")
                                             {
@@ -745,7 +745,7 @@ namespace Renderers
                                 {
                                     // Paste the value
                                     string field = str.Substring(index + 1, str.Length - index - 1).Trim(charsToTrim);
-                                    range.Value2 = RendererCommon.GetSingleFieldText(field.ToLower(), InternalReportType.SimpleList, null, key);
+                                    range.Value2 = RendererCommon.GetSingleFieldText(field.ToLower(), InternalReportType.Simple, null, key);
                                 }
                             }
                         }

@@ -295,13 +295,13 @@ namespace Renderers
 
                 switch (reportType)
                 {
-                    case InternalReportType.MatrixReport:
+                    case InternalReportType.Matrix:
                         processResult = ProcessMatrixReport(presentation, reportOutput, key);
                         break;
-                    case InternalReportType.SimpleListReport:
+                    case InternalReportType.Simple:
                         processResult = ProcessSimpleReport(presentation, reportOutput, key);
                         break;
-                    case InternalReportType.ComparisonMatrix:
+                    case InternalReportType.Comparison:
                         processResult = ProcessComparisonReport(presentation, reportOutput);
                         break;
                     default:
@@ -443,7 +443,7 @@ namespace Renderers
                                             }
                                             else
                                             {
-                                                cell.Shape.TextFrame.TextRange.Text = RendererCommon.GetSingleFieldText(content, InternalReportType.MatrixReport, reportOutput, key);
+                                                cell.Shape.TextFrame.TextRange.Text = RendererCommon.GetSingleFieldText(content, InternalReportType.Matrix, reportOutput, key);
                                             }
                                         }
                                     }
@@ -536,7 +536,7 @@ namespace Renderers
                                             }
                                             else
                                             {
-                                                cell.Shape.TextFrame.TextRange.Text = RendererCommon.GetSingleFieldText(content, InternalReportType.ComparisonMatrix, reportOutput, null);
+                                                cell.Shape.TextFrame.TextRange.Text = RendererCommon.GetSingleFieldText(content, InternalReportType.Comparison, reportOutput, null);
                                             }
                                         }
                                     }

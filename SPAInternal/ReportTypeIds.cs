@@ -6,11 +6,7 @@ namespace SPAInternal
     {
         Simple,
         Matrix,
-        Comparison,
-        SimpleList = Simple,
-        SimpleListReport = Simple,
-        MatrixReport = Matrix,
-        ComparisonMatrix = Comparison
+        Comparison
     }
 
     /// <summary>
