@@ -63,6 +63,7 @@ namespace Reports
         {
 
             ResetError();
+            FinalOutputs.Clear();
             string fileName = "";
 
             try
@@ -87,8 +88,11 @@ namespace Reports
                     foreach (ExtractedTaskInformation file in tasks.Keys)
                     {
                         List<IBelrovelTask> taskslist = tasks[file];
-                        if (!Generate(taskslist, taskslist[0].StatusDate, fileName))
+                        if (!Generate(taskslist, taskslist[0].StatusDate, file.FileName))
+                        {
+                            hadError = true;
                             return false;
+                        }
                         FinalOutputs.Add(new OutputDefinition() { HasOutputFile = true, DisplayName = Path.GetFileNameWithoutExtension(file.FileName),
                             InputName = file.FileName,
                             HasOutputDisplay = false, OutputFileName= "internal", SmallImageFile = "Word.png" });
@@ -127,12 +131,12 @@ namespace Reports
                 {
                     app = reportUtils.StartWord();
                 }
-                app.Visible = true;
                 if (app == null)
                 {
                     lastError = "Error launching Microsoft Word";
                     return false;
                 }
+                app.Visible = true;
 
                 string templateFile = Path.Combine(SPAInternal.Win32Helper.GetSPATemplateLocation(), "Hard Constraints Report.dot");
                 object template = templateFile;

@@ -89,7 +89,7 @@ namespace SPA.Tests
         }
 
         [Fact]
-        public void HardConstraintsReport_CountsAConstraintWithoutTasksAndNeedsTasks()
+        public void HardConstraintsReport_LabelsEachFilesDocumentCountsAConstraintWithoutTasksAndReportsErrors()
         {
             var report = new HardContraintsReport();
             var tasks = new Dictionary<ExtractedTaskInformation, List<IBelrovelTask>>
@@ -100,13 +100,18 @@ namespace SPA.Tests
 
             Assert.True(Run(report, tasks), report.LastError);
             Assert.Equal(new[] { "A", "B" }, report.FinalOutputs.Select(o => o.DisplayName));
-            Assert.Equal(new[] { "Project Filename: Multiple files", "Project Status Date:" + statusDate.ToShortDateString(), "",
+            Assert.Equal(new[] { "Project Filename: B.xml", "Project Status Date:" + statusDate.ToShortDateString(), "",
                 "|Hard Constraint|Tasks|", "|Must Finish On (Date)|0|", "|Must Start On (Date)|0|", "|Start No Later Than (Date)|0|", "|Finish No Later Than (Date)|0|", "" },
                 LastDocument());
+            Assert.True(Run(report, tasks), report.LastError);
+            Assert.Equal(new[] { "A", "B" }, report.FinalOutputs.Select(o => o.DisplayName));
 
             report = new HardContraintsReport();
             Assert.False(Run(report, new Dictionary<ExtractedTaskInformation, List<IBelrovelTask>>()));
             Assert.Equal("No tasks to analyze", report.LastError);
+            var withoutFile = new MSProjectTask { ID = "1", UniqueID = "101", Name = "Audit", ConstraintType = ConstraintType.MandatoryStart };
+            Assert.False(Run(report, new Dictionary<ExtractedTaskInformation, List<IBelrovelTask>> { { new ExtractedTaskInformation { FileName = "C.xml" }, new List<IBelrovelTask> { withoutFile } } }));
+            Assert.True(report.HadError);
         }
     }
 }
