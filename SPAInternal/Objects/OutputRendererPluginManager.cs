@@ -29,20 +29,23 @@ namespace SPAInternal.Objects
 
         public List<IOutputRenderer> GetOutputRendererList()
         {
-            if (outputRendererList == null)
+            lock (lockObject)
             {
-                outputRendererList = new List<IOutputRenderer>();
-                PluginLoader loader = new PluginLoader();
-                outputRendererList = loader.GetPluginList<IOutputRenderer>(typeof(IOutputRenderer));
+                if (outputRendererList == null)
+                {
+                    outputRendererList = new List<IOutputRenderer>();
+                    PluginLoader loader = new PluginLoader();
+                    outputRendererList = loader.GetPluginList<IOutputRenderer>(typeof(IOutputRenderer));
+                }
+                return outputRendererList;
             }
-            return outputRendererList;
         }
 
         public IOutputRenderer GetOutputRenderer(string id)
         {
             if (outputRendererList == null) { GetOutputRendererList(); }
 
-            var renderersById = outputRendererList.ToDictionary(p => p.Id, p => p);
+            var renderersById = GetOutputRendererList().ToDictionary(p => p.Id, p => p);
             if (renderersById.ContainsKey(id))
             {
                 return renderersById[id];

@@ -33,13 +33,16 @@ namespace SPAInternal.Objects
 		/// </summary>
 		public List<ISPAReport> GetReportList()
 		{
-			if (reportList == null)
+			lock (lockObject)
 			{
-				reportList = new List<ISPAReport>();
-				PluginLoader loader = new PluginLoader();
-				reportList = loader.GetPluginList<ISPAReport>(typeof(ISPAReport));
+				if (reportList == null)
+				{
+					reportList = new List<ISPAReport>();
+					PluginLoader loader = new PluginLoader();
+					reportList = loader.GetPluginList<ISPAReport>(typeof(ISPAReport));
+				}
+				return reportList;
 			}
-			return reportList;
 		}
 
 		/// <summary>
@@ -62,7 +65,7 @@ namespace SPAInternal.Objects
 			if (reportList == null)
 				GetReportList();
 
-			Dictionary<string, ISPAReport> reportsById = reportList.ToDictionary(p => p.Id, p => p);
+			Dictionary<string, ISPAReport> reportsById = GetReportList().ToDictionary(p => p.Id, p => p);
 			if (reportsById.ContainsKey(id))
 				return reportsById[id];
 			return null;

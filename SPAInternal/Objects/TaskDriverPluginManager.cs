@@ -31,13 +31,16 @@ namespace SPAInternal.Objects
 
         public List<IBelrovelTask> GetTaskDriverList()
         {
-            if (taskDriverList == null)
+            lock (lockObject)
             {
-                taskDriverList = new List<IBelrovelTask>();
-                PluginLoader loader = new PluginLoader();
-                taskDriverList = loader.GetPluginList<IBelrovelTask>(typeof(IBelrovelTask));
+                if (taskDriverList == null)
+                {
+                    taskDriverList = new List<IBelrovelTask>();
+                    PluginLoader loader = new PluginLoader();
+                    taskDriverList = loader.GetPluginList<IBelrovelTask>(typeof(IBelrovelTask));
+                }
+                return taskDriverList;
             }
-            return taskDriverList;
         }
     }
 }

@@ -31,12 +31,15 @@ namespace SPAInternal.Objects
 
         public List<ITaskProvider> GetTaskProviderList()
         {
-            if (taskProviderList == null)
+            lock (lockObject)
             {
-                PluginLoader loader = new PluginLoader();
-                taskProviderList = loader.GetPluginList<ITaskProvider>(typeof(ITaskProvider));
+                if (taskProviderList == null)
+                {
+                    PluginLoader loader = new PluginLoader();
+                    taskProviderList = loader.GetPluginList<ITaskProvider>(typeof(ITaskProvider));
+                }
+                return taskProviderList;
             }
-            return taskProviderList;
         }
     }
 }
