@@ -274,7 +274,10 @@ namespace SPAInternal
                             {
                                 foreach (Task t in app.ActiveSelection.Tasks)
                                 {
-                                    filteredTasks.Add(t.UniqueID.ToString(), t.UniqueID.ToString());
+                                    if (t != null)
+                                    {
+                                        filteredTasks.Add(t.UniqueID.ToString(), t.UniqueID.ToString());
+                                    }
                                 }
                             }
                         }

@@ -68,7 +68,10 @@ namespace SPATasks
                     app.WindowActivate(file, Type.Missing, Type.Missing);
                     foreach (Task task in app.ActiveProject.Tasks)
                     {
-                        task.Marked = uniqueIds.Contains(file + "|" + task.UniqueID);
+                        if (task != null)
+                        {
+                            task.Marked = uniqueIds.Contains(file + "|" + task.UniqueID);
+                        }
                     }
                     if (!app.FilterExists(MarkedFilterName))
                     {
