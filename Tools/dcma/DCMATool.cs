@@ -302,7 +302,10 @@ namespace SPA.Tools.dcma
             app.SelectAll();
             foreach (MSProject.Task task in app.ActiveSelection.Tasks)
             {
-                loeTasks.Add(task.UniqueID);
+                if (task != null)
+                {
+                    loeTasks.Add(task.UniqueID);
+                }
             }
             ProjectUtils.TryApplyAllTasksFilter(app);
             return true;
