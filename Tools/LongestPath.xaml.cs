@@ -273,7 +273,12 @@ namespace SPA.Tools
 
         private void backgroundWorkerCriticalPathCalculation_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!e.Cancelled && !this.backgroundWorkerCriticalPathCalculation.CancellationPending)
+            if (e.Error != null)
+            {
+                this.textBoxProgress.AppendText(e.Error.Message + "\r\n");
+                this.textBoxProgress.ScrollToEnd();
+            }
+            else if (!e.Cancelled && !this.backgroundWorkerCriticalPathCalculation.CancellationPending)
             {
                 int status = Convert.ToInt32(e.Result);
                 this.animatedProgressBar1.Value = 100;
@@ -302,9 +307,12 @@ namespace SPA.Tools
                 {
                     this.paths = cp.CriticalPaths;
                     string path = buildReport(settings.LongestPathShowOnePath);
-                    WebBrowserResults.Source = new System.Uri(path);
-                    this.buttonPrint.IsEnabled = true;
-                    this.buttonCopyToClipboard.IsEnabled = true;
+                    if (path != "")
+                    {
+                        WebBrowserResults.Source = new System.Uri(path);
+                        this.buttonPrint.IsEnabled = true;
+                        this.buttonCopyToClipboard.IsEnabled = true;
+                    }
 					this.textBoxProgress.AppendText(String.Format("{0}\r\n", DateTime.Now));
                     this.textBoxProgress.ScrollToEnd();
                 }
