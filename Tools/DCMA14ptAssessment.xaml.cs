@@ -933,9 +933,10 @@ namespace SPA.Tools
             sb.AppendLine("</HTML>");
 
             string filename = appDataFolder + "\\14ptAssessment.html";
-            StreamWriter file = new StreamWriter(filename);
+            StreamWriter file = null;
             try
             {
+                file = new StreamWriter(filename);
                 file.WriteLine(sb);
             }
             catch (Exception)
