@@ -1073,8 +1073,9 @@ namespace Renderers
                                     reportOutputRow = table.Rows.Add(ref rg);
                                 }
 
-                                //delete the row we used for copies
+                                //delete the row we used for copies, and the row added after the last item
                                 row.Delete();
+                                reportOutputRow.Delete();
                             }
 
                             //check the task sheet count

@@ -151,6 +151,7 @@ namespace SPA.Tests
                     string[] expected = { item.Criteria.Name, item.Criteria.Description, RendererCommon.GetFieldText("score", InternalReportType.Simple, item, key) };
                     Assert.Contains(Rows(file), r => r.SequenceEqual(expected));
                 }
+                Assert.DoesNotContain(Rows(file), r => r.All(c => c == ""));
             }
         }
 
