@@ -619,7 +619,7 @@ namespace Renderers
             rowOverFlowIndex = 1;
             bool overFlow = false;
             //set an overflow index
-            for (rowOverFlowIndex = 1; rowOverFlowIndex < shape.Table.Rows.Count; rowOverFlowIndex++)
+            for (rowOverFlowIndex = 1; rowOverFlowIndex <= shape.Table.Rows.Count; rowOverFlowIndex++)
             {
                 if (runningHeight + shape.Table.Rows[rowOverFlowIndex].Height > slideHeight)
                 {
@@ -705,7 +705,7 @@ namespace Renderers
             int rowOverFlowIndex = GetRowOverFlowIndex(shape, presentation);
             PPT.Slide newSlide;
 
-            while (rowOverFlowIndex > 0)
+            while (rowOverFlowIndex > 1)
             {
                 PPT.Slide oldSlide = shape.Parent as PPT.Slide;
                 newSlide = presentation.Slides.Add(oldSlide.SlideIndex + 1, PPT.PpSlideLayout.ppLayoutBlank);
@@ -715,7 +715,9 @@ namespace Renderers
                 for (int y = shape.Table.Rows.Count; y > rowOverFlowIndex - 1; y--)
                     shape.Table.Rows[y].Delete();
 
-                rowOverFlowIndex = 0;
+                // the moved rows may overflow the new slide in turn
+                shape = newSlide.Shapes[newSlide.Shapes.Count];
+                rowOverFlowIndex = GetRowOverFlowIndex(shape, presentation);
             }
         }
 

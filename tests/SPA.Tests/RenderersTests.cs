@@ -155,6 +155,33 @@ namespace SPA.Tests
             }
         }
 
+        // 15 items: only the table's last row passes the slide's foot; 60 items: the moved rows need more slides
+        [Theory]
+        [InlineData(15)]
+        [InlineData(60)]
+        public void PowerPointSplitsALongTableUntilEachPartFitsItsSlide(int items)
+        {
+            ReportOutput output = MakeOutput(ReportTypeIds.SimpleListId);
+            for (int number = 3; number <= items; number++)
+            {
+                output.OutputItems.Add(MakeItem("Criterion " + number, "c" + number, ScoreType.RawCount, number, MakeScore("c" + number, 0f, 0, 0), MakeScore("c" + number, 0f, 0, 0)));
+            }
+            IOutputRenderer driver = Render("PowerPoint", output, out bool rendered);
+
+            Assert.True(rendered, driver.LastError);
+            string file = OutputFile(driver, Beta);
+            Assert.All(output.OutputItems, item => Assert.Contains(Rows(file), r => r[0] == item.Criteria.Name));
+            var presentation = OfficeUtils.GetPowerPointInstance().Presentations.Open(file, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
+            foreach (Microsoft.Office.Interop.PowerPoint.Slide slide in presentation.Slides)
+            {
+                foreach (Microsoft.Office.Interop.PowerPoint.Shape shape in slide.Shapes.Where(s => s.Table != null))
+                {
+                    Assert.True(shape.Top + shape.Table.Rows.Sum(r => r.Height) <= presentation.PageSetup.SlideHeight);
+                }
+            }
+            presentation.Close();
+        }
+
         [Fact]
         public void WordSimpleListWithTaskSheetsAddsATaskTablePerCriterionWithMatches()
         {
