@@ -282,6 +282,7 @@ namespace Renderers
                 {
                     lastError = "Unsupported report type of ID: " + reportOutput.ReportTypeId;
                     Globals.Log.WriteLogLine(LogType.Error, lastError);
+                    presentation.Close();
                     return false;
                 }
 
@@ -290,6 +291,7 @@ namespace Renderers
                 if (!PreprocessReport(presentation, reportOutput, key))
                 {
                     Globals.Log.WriteLogLine(LogType.Error, lastError);
+                    presentation.Close();
                     return false;
                 }
 
@@ -308,6 +310,7 @@ namespace Renderers
                         {
                             lastError = "Report type " + reportOutput.ReportTypeId + " is not supported by this output driver.";
                             Globals.Log.WriteLogLine(LogType.Error, lastError);
+                            presentation.Close();
                             return false;
                         }
                 }
