@@ -692,54 +692,59 @@ namespace Renderers
                                     Thread thisThread = Thread.CurrentThread;
                                     System.Globalization.CultureInfo oldInfo = thisThread.CurrentCulture;
                                     thisThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-                                    startRow = range.Row;
-                                    Range insertRow = worksheet.Cells[startRow, 1] as Range;
-                                    insertRow = insertRow.EntireRow;
-                                    foreach (Range header in insertRow.Cells)
+                                    try
                                     {
-                                        if (header.Value2 != null && !string.IsNullOrEmpty(header.Value2.ToString()))
+                                        startRow = range.Row;
+                                        Range insertRow = worksheet.Cells[startRow, 1] as Range;
+                                        insertRow = insertRow.EntireRow;
+                                        foreach (Range header in insertRow.Cells)
                                         {
-                                            string fName = header.Value2.ToString();
-                                            if (fName.StartsWith("{") && fName.EndsWith("}"))
+                                            if (header.Value2 != null && !string.IsNullOrEmpty(header.Value2.ToString()))
                                             {
-                                                if (startCol == -1)
+                                                string fName = header.Value2.ToString();
+                                                if (fName.StartsWith("{") && fName.EndsWith("}"))
                                                 {
-                                                    startCol = header.Column;
-                                                }
-                                                string fieldName = fName.Trim(charsToTrim);
-                                                fieldList.Add(fieldName);
-                                            }
-                                        }
-                                    }
-                                    Range insertHere = insertRow;
-                                    foreach (ReportOutputItem outputItem in reportOutput.OutputItems)
-                                    {
-                                        int runningCol = startCol;
-                                        foreach (string fieldName in fieldList)
-                                        {
-                                            Range cell = insertHere.Cells[1, runningCol] as Range;
-                                            string fieldValue = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, outputItem, key);
-                                            cell.Value2 = fieldValue;
-                                            if (createTaskSheet == true && fieldName == "Name")
-                                            {
-                                                Score singleScore = outputItem.Score[key];
-                                                if ((Double)singleScore.Raw > 0 && createTaskSheet)
-                                                {
-                                                    Worksheet ws = reportUtils.CreateExcelTaskWorksheet(app, singleScore.MatchedTasks, outputItem.Criteria.Name);
-                                                    cell.Hyperlinks.Add(cell, "", "'" + ws.Name + "'" + "!A1", singleScore.Raw.ToString() + " tasks", fieldValue);
+                                                    if (startCol == -1)
+                                                    {
+                                                        startCol = header.Column;
+                                                    }
+                                                    string fieldName = fName.Trim(charsToTrim);
+                                                    fieldList.Add(fieldName);
                                                 }
                                             }
-                                            runningCol++;
                                         }
+                                        Range insertHere = insertRow;
+                                        foreach (ReportOutputItem outputItem in reportOutput.OutputItems)
+                                        {
+                                            int runningCol = startCol;
+                                            foreach (string fieldName in fieldList)
+                                            {
+                                                Range cell = insertHere.Cells[1, runningCol] as Range;
+                                                string fieldValue = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, outputItem, key);
+                                                cell.Value2 = fieldValue;
+                                                if (createTaskSheet == true && fieldName == "Name")
+                                                {
+                                                    Score singleScore = outputItem.Score[key];
+                                                    if ((Double)singleScore.Raw > 0 && createTaskSheet)
+                                                    {
+                                                        Worksheet ws = reportUtils.CreateExcelTaskWorksheet(app, singleScore.MatchedTasks, outputItem.Criteria.Name);
+                                                        cell.Hyperlinks.Add(cell, "", "'" + ws.Name + "'" + "!A1", singleScore.Raw.ToString() + " tasks", fieldValue);
+                                                    }
+                                                }
+                                                runningCol++;
+                                            }
 
-                                        insertHere.EntireRow.Copy(missing);
-                                        insertHere = insertHere.Offset[1, 0];
-                                        insertHere.PasteSpecial(XlPasteType.xlPasteAll, XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
+                                            insertHere.EntireRow.Copy(missing);
+                                            insertHere = insertHere.Offset[1, 0];
+                                            insertHere.PasteSpecial(XlPasteType.xlPasteAll, XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
+                                        }
+                                        // Delete the last row that we duplicated to add all the items
+                                        insertHere.Delete(missing);
                                     }
-                                    // Delete the last row that we duplicated to add all the items
-                                    insertHere.Delete(missing);
-
-                                    thisThread.CurrentCulture = oldInfo;
+                                    finally
+                                    {
+                                        thisThread.CurrentCulture = oldInfo;
+                                    }
                                 }
                                 else
                                 {
