@@ -211,17 +211,17 @@ namespace Renderers
                 htmlForm.Show();
                 var items = htmlForm.GenerateHTMLFiles(reportOutput, fileName, outputDirectory, additionalFiles, createTaskSheet);
                 FinalOutputs.AddRange(items);
+                htmlForm.Close();
+
                 if (htmlForm.LastError.Length > 0)
                 {
                     lastError = htmlForm.LastError;
                     return false;
                 }
 
-                htmlForm.Close();
-
                 if (items.Count == 0)
                 {
-                    lastError = htmlForm.LastError;
+                    lastError = "No output files were generated.";
                     return false;
                 }
             }
