@@ -170,6 +170,8 @@ namespace Renderers
                 });
             }
 
+            stackPanelBrowser.Children.Remove(this.browser);
+            this.browser.Dispose();
             return outputDefinitions;
         }
 
