@@ -85,12 +85,12 @@ namespace Renderers
             using (Graphics gfx = Graphics.FromImage(bmp))
             using (SolidBrush textBrush = new SolidBrush(Color.Black))
             using (SolidBrush colorBrush = new SolidBrush(scoreColor))
+            using (StringFormat format = new StringFormat())
             {
                 gfx.FillRectangle(Brushes.White, 0, 0, width, this.Height);
                 gfx.FillRectangle(colorBrush, x + 4, y + 6, 20, 20);
                 gfx.DrawRectangle(Pens.Black, x + 4, y + 6, 20, 20);
                 gfx.DrawString(criteria.Name, this.Font, textBrush, x + 30, y + 9);
-                StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Far;
                 gfx.DrawString(scoreText, this.Font, textBrush, width - 10, y + 9, format);
                 gfx.DrawLine(Pens.LightGray, 0, this.Height - 1, width, this.Height - 1);
