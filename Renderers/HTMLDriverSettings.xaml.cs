@@ -194,6 +194,7 @@ namespace Renderers
             {
                 this.textBoxOutputDirectory.Text = dialog.SelectedPath;
             }
+            dialog.Dispose();
         }
    }
 }

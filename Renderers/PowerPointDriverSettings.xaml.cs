@@ -52,6 +52,7 @@ namespace Renderers
             {
                 this.textBoxOutputDirectory.Text = dialog.SelectedPath;
             }
+            dialog.Dispose();
         }
 
         private void buttonOK_Click(object sender, RoutedEventArgs e)

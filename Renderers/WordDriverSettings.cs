@@ -85,6 +85,7 @@ namespace Renderers
             {
                 textBoxOutputDirectory.Text = dialog.SelectedPath;
             }
+            dialog.Dispose();
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
