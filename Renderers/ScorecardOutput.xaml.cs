@@ -186,6 +186,11 @@ namespace Renderers
                             encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmapSource));
                             encoder.Save(stream);
                             break;
+                        default:
+                            stream.Close();
+                            File.Delete(dialog.FileName);
+                            System.Windows.MessageBox.Show("Unable to save the scorecard image as " + extension + ". Please choose a JPEG, GIF, PNG or bitmap file.");
+                            return;
                     }
 
                     stream.Close();
