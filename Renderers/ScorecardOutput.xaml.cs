@@ -369,15 +369,20 @@ namespace Renderers
             float top_row_pos = 5;
             System.Drawing.StringFormat strfmt = new System.Drawing.StringFormat();
             strfmt.Alignment = System.Drawing.StringAlignment.Far;
-            strip_gfx.FillRectangle(new GdiSolidBrush(GdiColor.White), strip_rect);
+            strip_gfx.FillRectangle(System.Drawing.Brushes.White, strip_rect);
             strip_gfx.DrawString("Project Analyzer Scorecard", fnt, fgbrush, left_column_pos, top_row_pos);
-            strip_gfx.DrawString(DateTime.Now.ToString("g"), fnt, fgbrush, header_strip.Width - sz.Width - 5f, top_row_pos, strfmt);
+            strip_gfx.DrawString(DateTime.Now.ToString("g"), fnt, fgbrush, header_strip.Width - 5f, top_row_pos, strfmt);
 
             top_row_pos += txt_height + 2;
             strip_gfx.DrawString(title, fnt, fgbrush, left_column_pos, top_row_pos);
             GdiPen outline = new GdiPen(fgbrush);
             //Bottom Line
             strip_gfx.DrawLine(outline, 0, strip_height - 3, width, strip_height - 3);
+            outline.Dispose();
+            strfmt.Dispose();
+            fgbrush.Dispose();
+            strip_gfx.Dispose();
+            fnt.Dispose();
 
             return header_strip;
         }
