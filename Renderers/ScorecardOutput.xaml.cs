@@ -457,9 +457,6 @@ namespace Renderers
 
                 Slide slide = objPres.Slides.Add(slideIndex++,
                     PpSlideLayout.ppLayoutBlank);
-
-                slide = objPres.Slides.Add(slideIndex++,
-                    PpSlideLayout.ppLayoutBlank);
                 Shape tboxTitle = slide.Shapes.AddShape(Microsoft.Office.Core.MsoAutoShapeType.msoShapeRectangle, 10, 3, 700, 38);
                 tboxTitle.TextFrame.TextRange.Text = String.Format("{0}\r\n{1:g}", displayName, DateTime.Now);
                 GdiColor c = GdiColor.White;
