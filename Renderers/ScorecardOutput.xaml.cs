@@ -424,9 +424,11 @@ namespace Renderers
                     if (window != null)
                     {
                         ScorecardUserControl container = window.Content as ScorecardUserControl;
-                        ExportPowerPoint(objPres, fileName, window.Title, container.ScorecardPanel.ScoreStrips);
-                        objPres.SaveAs(fileName,
-                            Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoFalse);
+                        if (ExportPowerPoint(objPres, fileName, window.Title, container.ScorecardPanel.ScoreStrips))
+                        {
+                            objPres.SaveAs(fileName,
+                                Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoFalse);
+                        }
                         pptApp.WindowState = Microsoft.Office.Interop.PowerPoint.PpWindowState.ppWindowNormal;
                     }
                 }
@@ -449,7 +451,7 @@ namespace Renderers
         /// <param name="objPres"></param>
         /// <param name="fileName"></param>
         /// <param name="scoreStrips"></param>
-        public void ExportPowerPoint(Presentation objPres, String fileName, String displayName, List<ScoreStrip> scoreStrips)
+        public bool ExportPowerPoint(Presentation objPres, String fileName, String displayName, List<ScoreStrip> scoreStrips)
         {
             try
             {
@@ -509,12 +511,14 @@ namespace Renderers
                     }
                     score.Dispose();
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("Error exporting to PowerPoint: " + ex.Message);
                 Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, ex.Message);
                 Globals.Log.WriteLogLine(SPAInternal.LogType.Verbose, ex.StackTrace);
+                return false;
             }
         }
     }
